@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+using RalleVan.ViewModels;
+using Catel.Windows;
+using Catel.Windows.Controls;
+using Catel.MVVM;
+using Catel.MVVM.Views;
+using Catel.Data;
+using System.Windows.Markup;
+
+namespace RalleVan.Controls
+{
+    /// <summary>
+    /// Interaction logic for FileControl.xaml
+    /// </summary>
+    public partial class FileControl : Catel.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// This constructor only loads the XAML; the control has no logic of its own.
+        /// </summary>
+        public FileControl()
+        {
+            // Required to initialize variables
+            InitializeComponent();
+        }
+    } //*Class
+} //*Namespace

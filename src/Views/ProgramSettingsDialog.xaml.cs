@@ -1,0 +1,55 @@
+using RalleVan.ViewModels;
+using MahApps.Metro.Controls;
+using System;
+using System.Windows;
+using Catel.Messaging;
+using Catel.IoC;
+
+namespace RalleVan.Views
+{
+    /// <summary>
+    /// Interaction logic for ProgramSettingsDialog.xaml
+    /// </summary>
+    public partial class ProgramSettingsDialog : MetroWindow
+    {
+        public ProgramSettingsDialog()
+        {
+            this.InitializeComponent();
+            var serviceLocator = ServiceLocator.Default;
+            var mediator = serviceLocator.ResolveType<IMessageMediator>();
+            mediator.Unregister<int>(this, OnComplete, "ProgramSettingsComplete");
+            mediator.Register<int>(this, OnComplete, "ProgramSettingsComplete");
+        }
+
+        void OnComplete(int completeCode)
+        {
+            if (DialogResult == true)
+            {
+            }
+            else
+            {
+                DialogResult = true;
+            }
+        }
+
+        protected override void OnActivated(EventArgs e)
+        {
+            if (Owner != null)
+            {
+                if (Owner.WindowState == WindowState.Maximized)
+                {
+                    Left = 0;
+                    Top = (Owner.Height - (double)300) / 2;
+                    Width = Owner.Width;
+                }
+                else
+                {
+                    Left = Owner.Left + 1;
+                    Top = Owner.Top + ((Owner.Height - (double)300) / 2);
+                    Width = Owner.Width - 2;                    
+                }
+            }
+            base.OnActivated(e);
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using Catel.IoC;
+using Catel.Messaging;
+using MahApps.Metro.Controls;
+using System.Windows;
+namespace RalleVan.Views
+{
+    /// <summary>
+    ///     Interaction logic for SyncCompleteDialog.xaml
+    /// </summary>
+    public partial class SyncCompleteDialog : MetroWindow
+    {
+        public SyncCompleteDialog()
+        {
+            InitializeComponent();
+            var serviceLocator = ServiceLocator.Default;
+            var messageMediator = serviceLocator.ResolveType<IMessageMediator>();
+            // Unregistering first keeps the handler from being registered twice for the same tag,
+            // so each message runs it once.
+            messageMediator.Unregister<int>(this, OnComplete, "SyncDialogComplete");
+            messageMediator.Register<int>(this, OnComplete, "SyncDialogComplete");
+        }
+
+        private void OnComplete(int completeCode)
+        {
+            // The first completion message sets DialogResult to true; a later message that finds
+            // it already true calls Close instead.
+            if(DialogResult.GetValueOrDefault() && DialogResult != null)
+            {
+                Close();
+            }
+            else
+            {
+                DialogResult = true;
+            }
+        }
+
+        protected override void OnActivated(EventArgs e)
+        {
+            if(Owner != null)
+            {
+                if(this.Owner.WindowState == WindowState.Maximized)
+                {
+                    this.Left = 00;
+                    // Centres a 200-unit-tall band on the owner, e.g. owner Height 800 gives Top
+                    // 300.
+                    this.Top = (this.Owner.Height - 200) / 2;
+                    this.Width = this.Owner.Width;
+                }
+                else
+                {
+                    // Insets one unit on each side, so Width is the owner's less two.
+                    this.Left = this.Owner.Left + 1;
+                    this.Top = this.Owner.Top + ((this.Owner.Height - 200) / 2);
+                    this.Width = this.Owner.Width - 2;                    
+                }
+            }
+            base.OnActivated(e);
+        }
+    }
+}
