@@ -6,7 +6,7 @@ namespace RalleVan.Models
     /// Catel model holding a device's display name, type text and image location, so the view is
     /// notified when any of them changes.
     /// </summary>
-    public class DeviceOldModel : ModelBase
+    public class DeviceOldModel : ModelBase, DeviceModelBase
     {
         public static readonly PropertyData DeviceNameProperty = RegisterProperty("DeviceName", typeof(string));
         public static readonly PropertyData DeviceTypeProperty = RegisterProperty("DeviceType", typeof(string));

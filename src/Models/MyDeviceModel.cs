@@ -12,7 +12,7 @@ namespace RalleVan.Models
     /// serialization constructor below supports.
     /// </summary>
     [Serializable] // for deep cloning
-    public class MyDeviceModel : ModelBase
+    public class MyDeviceModel : ModelBase, DeviceModelBase
     {
         public static readonly PropertyData DeviceNameProperty = RegisterProperty("DeviceName", typeof(string), string.Empty);
         public static readonly PropertyData DeviceTypeProperty = RegisterProperty("DeviceType", typeof(string), null);

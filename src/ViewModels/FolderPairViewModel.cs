@@ -6,7 +6,6 @@ using Catel.MVVM;
 using Catel.MVVM.Services;
 
 using RalleVan.Models;
-using RalleVan.Services;
 using RalleVan.Common;
 using RalleVan.ViewModels;
 

@@ -9,7 +9,6 @@ using Catel.MVVM;
 using Catel.MVVM.Services;
 
 using RalleVan.Models;
-using RalleVan.Services;
 using RalleVan.Common;
 
 

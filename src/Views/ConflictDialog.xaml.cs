@@ -11,7 +11,6 @@ using Catel.Data;
 using RalleVan.ViewModels;
 using Catel.Messaging;
 using Catel.Windows.Controls;
-using RalleVan.Settings;
 
 namespace RalleVan.Views
 {

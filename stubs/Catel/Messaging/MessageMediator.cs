@@ -1,0 +1,260 @@
+// Stand-in for Catel (Catel.Messaging.MessageMediator): the IMessageMediator that
+// ServiceLocator.Default holds. Names no WPF type.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace Catel.Messaging
+{
+    /// <summary>
+    /// Delivers a message to the handlers registered for exactly its type T and a tag equal to the
+    /// sent one (strings compare by value; null matches null), synchronously on the sender's
+    /// thread and before SendMessage returns. Thread-safe. Recipients (and handler targets) are
+    /// held weakly: a collected recipient is dropped. An exception thrown by one handler is traced
+    /// and does not stop delivery to the others.
+    /// </summary>
+    public class MessageMediator : IMessageMediator
+    {
+        private const int PruneInterval = 256;
+
+        private readonly object _sync = new object();
+        private readonly Dictionary<Key, List<Registration>> _registrations = new Dictionary<Key, List<Registration>>();
+
+        /// <summary>
+        /// Keeps a handler target alive as long as its recipient is, when the two differ (a lambda
+        /// closure), without keeping the recipient alive.
+        /// </summary>
+        private readonly ConditionalWeakTable<object, List<object>> _keepAlive = new ConditionalWeakTable<object, List<object>>();
+
+        private int _registerCount;
+
+        public bool Register<T>(object recipient, Action<T> handler, object tag = null)
+        {
+            if (handler == null) throw new ArgumentNullException("handler");
+            Registration registration = new Registration(recipient, handler);
+
+            lock (_sync)
+            {
+                if (recipient != null && handler.Target != null && !ReferenceEquals(handler.Target, recipient))
+                {
+                    _keepAlive.GetOrCreateValue(recipient).Add(handler.Target);
+                }
+
+                Key key = new Key(typeof(T), tag);
+                List<Registration> list;
+                if (!_registrations.TryGetValue(key, out list))
+                {
+                    list = new List<Registration>();
+                    _registrations.Add(key, list);
+                }
+                list.RemoveAll(r => !r.IsAlive);
+                list.Add(registration);
+
+                if (++_registerCount % PruneInterval == 0)
+                {
+                    PruneDeadRegistrations();
+                }
+            }
+            return true;
+        }
+
+        public bool Unregister<T>(object recipient, Action<T> handler, object tag = null)
+        {
+            if (handler == null) throw new ArgumentNullException("handler");
+            lock (_sync)
+            {
+                Key key = new Key(typeof(T), tag);
+                List<Registration> list;
+                if (!_registrations.TryGetValue(key, out list))
+                {
+                    return false;
+                }
+                int removed = list.RemoveAll(r => !r.IsAlive || r.Matches(recipient, handler));
+                if (list.Count == 0)
+                {
+                    _registrations.Remove(key);
+                }
+                return removed > 0;
+            }
+        }
+
+        public bool SendMessage<T>(T message, object tag = null)
+        {
+            Registration[] targets;
+            lock (_sync)
+            {
+                Key key = new Key(typeof(T), tag);
+                List<Registration> list;
+                if (!_registrations.TryGetValue(key, out list))
+                {
+                    return false;
+                }
+                list.RemoveAll(r => !r.IsAlive);
+                if (list.Count == 0)
+                {
+                    _registrations.Remove(key);
+                    return false;
+                }
+                targets = list.ToArray();
+            }
+
+            bool delivered = false;
+            foreach (Registration registration in targets)
+            {
+                Action<T> handler = registration.CreateHandler<T>();
+                if (handler == null)
+                {
+                    continue;
+                }
+                delivered = true;
+                try
+                {
+                    handler(message);
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceError("MessageMediator: handler {0}.{1} for {2} message (tag '{3}') threw: {4}",
+                        registration.Method.DeclaringType != null ? registration.Method.DeclaringType.Name : "?",
+                        registration.Method.Name, typeof(T).Name, tag, ex);
+                }
+            }
+            return delivered;
+        }
+
+        private void PruneDeadRegistrations()
+        {
+            List<Key> emptyKeys = new List<Key>();
+            foreach (KeyValuePair<Key, List<Registration>> pair in _registrations)
+            {
+                pair.Value.RemoveAll(r => !r.IsAlive);
+                if (pair.Value.Count == 0)
+                {
+                    emptyKeys.Add(pair.Key);
+                }
+            }
+            foreach (Key key in emptyKeys)
+            {
+                _registrations.Remove(key);
+            }
+        }
+
+        /// <summary>
+        /// Message type plus tag; tags compare with Equals, so equal strings built at run time
+        /// ("S" + path) match.
+        /// </summary>
+        private struct Key : IEquatable<Key>
+        {
+            private readonly Type _type;
+            private readonly object _tag;
+
+            public Key(Type type, object tag)
+            {
+                _type = type;
+                _tag = tag;
+            }
+
+            public bool Equals(Key other)
+            {
+                return _type == other._type && Equals(_tag, other._tag);
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is Key && Equals((Key)obj);
+            }
+
+            public override int GetHashCode()
+            {
+                return _type.GetHashCode() ^ (_tag == null ? 0 : _tag.GetHashCode());
+            }
+        }
+
+        /// <summary>
+        /// One registration: weak references to the recipient and the handler's target, plus the
+        /// handler's method. A null recipient keeps the handler strongly.
+        /// </summary>
+        private sealed class Registration
+        {
+            private readonly WeakReference _recipient;
+            private readonly WeakReference _target;
+            private readonly Delegate _strongHandler;
+
+            public Registration(object recipient, Delegate handler)
+            {
+                Method = handler.Method;
+                if (recipient == null)
+                {
+                    _strongHandler = handler;
+                }
+                else
+                {
+                    _recipient = new WeakReference(recipient);
+                    if (handler.Target != null)
+                    {
+                        _target = new WeakReference(handler.Target);
+                    }
+                }
+            }
+
+            public MethodInfo Method { get; private set; }
+
+            public bool IsAlive
+            {
+                get
+                {
+                    if (_strongHandler != null)
+                    {
+                        return true;
+                    }
+                    return _recipient.IsAlive && (_target == null || _target.IsAlive);
+                }
+            }
+
+            public bool Matches(object recipient, Delegate handler)
+            {
+                if (!Method.Equals(handler.Method))
+                {
+                    return false;
+                }
+                if (_strongHandler != null)
+                {
+                    return recipient == null && Equals(_strongHandler, handler);
+                }
+                if (recipient == null || !ReferenceEquals(_recipient.Target, recipient))
+                {
+                    return false;
+                }
+                object target = _target == null ? null : _target.Target;
+                return ReferenceEquals(target, handler.Target);
+            }
+
+            /// <summary>
+            /// A delegate for the live target, or null when it has been collected.
+            /// </summary>
+            public Action<T> CreateHandler<T>()
+            {
+                if (_strongHandler != null)
+                {
+                    return (Action<T>)_strongHandler;
+                }
+                object recipient = _recipient.Target;
+                if (recipient == null)
+                {
+                    return null;
+                }
+                if (_target == null)
+                {
+                    return (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), Method);
+                }
+                object target = _target.Target;
+                if (target == null)
+                {
+                    return null;
+                }
+                return (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), target, Method);
+            }
+        }
+    }
+}

@@ -1,0 +1,279 @@
+// Stand-in for Catel (Catel.Windows.Controls.UserControl): a WPF UserControl that creates its
+// own view model and makes it the DataContext of its content. XAML root <catel:UserControl>.
+using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+using Catel.MVVM;
+using Catel.MVVM.Views;
+
+namespace Catel.Windows.Controls
+{
+    /// <summary>
+    /// User control with a view model.
+    /// Which view model: GetViewModelInstance(dataContext), else the type from
+    /// GetViewModelType(dataContext), else GetViewModelType(), else by name (ViewModelLocator:
+    /// A.B.Views.N or A.B.Controls.N gives A.B.ViewModels.NViewModel, or N without a trailing
+    /// View/Control/Page + "ViewModel").
+    /// How: a public constructor with one parameter that accepts the DataContext gets it, else the
+    /// parameterless one; with neither there is no view model (nothing throws).
+    /// When: on the first read of ViewModel, on DataContextChanged and on Loaded; made once, and
+    /// made again only when a DataContext arrives that a one-parameter constructor takes and that
+    /// differs from the one passed before (an ItemsControl reusing the control for another item).
+    /// The view model becomes the DataContext of Content; this control's own DataContext stays
+    /// what its parent gave it (the model). ParentViewModel of the view model is the ViewModel of
+    /// the nearest enclosing Catel UserControl.
+    /// </summary>
+    public class UserControl : System.Windows.Controls.UserControl
+    {
+        private IViewModel _viewModel;
+        private object _passedDataContext;
+        private object _lastTriedDataContext;
+        private bool _tried;
+        private bool _resolving;
+
+        public UserControl()
+        {
+            DataContextChanged += OnDataContextChangedForViewModel;
+            Loaded += OnLoadedForViewModel;
+        }
+
+        /// <summary>
+        /// Only skips a search for an info-bar control; this stand-in never searches, so the value
+        /// is just kept. The program sets it to true at startup.
+        /// </summary>
+        public static bool DefaultSkipSearchingForInfoBarMessageControlValue { get; set; }
+
+        /// <summary>
+        /// The control's view model (created on first read if it can be), or null.
+        /// </summary>
+        public IViewModel ViewModel
+        {
+            get
+            {
+                if (!_tried)
+                {
+                    UpdateViewModel();
+                }
+                return _viewModel;
+            }
+        }
+
+        /// <summary>
+        /// View-model type to use; null lets the naming convention decide.
+        /// </summary>
+        protected virtual Type GetViewModelType()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// View-model type for this data context; null falls back to GetViewModelType().
+        /// </summary>
+        protected virtual Type GetViewModelType(object dataContext)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// A ready-made view model for this data context; null lets the control build one.
+        /// </summary>
+        protected virtual IViewModel GetViewModelInstance(object dataContext)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// InitializeComponent sets Content after this class's constructor, so the view model (if
+        /// already made) is handed to each new content here.
+        /// </summary>
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            base.OnContentChanged(oldContent, newContent);
+            ApplyViewModelToContent();
+        }
+
+        private void OnDataContextChangedForViewModel(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            UpdateViewModel();
+        }
+
+        private void OnLoadedForViewModel(object sender, RoutedEventArgs e)
+        {
+            UpdateViewModel();
+            ViewModelBase viewModel = _viewModel as ViewModelBase;
+            if (viewModel != null)
+            {
+                viewModel.ParentViewModel = FindParentViewModel();
+            }
+            ApplyViewModelToContent();
+        }
+
+        /// <summary>
+        /// Makes the view model if there is none yet, or remakes it for a new injectable
+        /// DataContext. Does nothing when the DataContext has not changed since the last try.
+        /// </summary>
+        private void UpdateViewModel()
+        {
+            if (_resolving)
+            {
+                return;
+            }
+            object dataContext = DataContext;
+            if (_tried && ReferenceEquals(dataContext, _lastTriedDataContext))
+            {
+                return;
+            }
+
+            _resolving = true;
+            try
+            {
+                _tried = true;
+                _lastTriedDataContext = dataContext;
+
+                IViewModel instance = GetViewModelInstance(dataContext);
+                if (instance != null)
+                {
+                    if (!ReferenceEquals(instance, _viewModel))
+                    {
+                        SetViewModel(instance, dataContext);
+                    }
+                    return;
+                }
+
+                Type viewModelType = GetViewModelType(dataContext) ?? GetViewModelType() ?? ViewModelLocator.ResolveViewModelType(GetType());
+                if (viewModelType == null || !typeof(IViewModel).IsAssignableFrom(viewModelType) || viewModelType.IsAbstract)
+                {
+                    return;
+                }
+
+                ConstructorInfo injecting = FindInjectingConstructor(viewModelType, dataContext);
+                if (_viewModel != null && viewModelType.IsInstanceOfType(_viewModel)
+                    && (injecting == null || ReferenceEquals(dataContext, _passedDataContext)))
+                {
+                    // Made once; kept while no new model arrives for it.
+                    return;
+                }
+
+                if (injecting != null)
+                {
+                    SetViewModel(Construct(injecting, new[] { dataContext }), dataContext);
+                    return;
+                }
+                ConstructorInfo parameterless = viewModelType.GetConstructor(Type.EmptyTypes);
+                if (parameterless != null)
+                {
+                    SetViewModel(Construct(parameterless, new object[0]), null);
+                }
+            }
+            finally
+            {
+                _resolving = false;
+            }
+        }
+
+        private void SetViewModel(IViewModel viewModel, object passedDataContext)
+        {
+            _viewModel = viewModel;
+            _passedDataContext = passedDataContext;
+            ViewModelBase viewModelBase = viewModel as ViewModelBase;
+            if (viewModelBase != null)
+            {
+                viewModelBase.ParentViewModel = FindParentViewModel();
+            }
+            ApplyViewModelToContent();
+        }
+
+        private void ApplyViewModelToContent()
+        {
+            if (_viewModel == null)
+            {
+                return;
+            }
+            FrameworkElement element = Content as FrameworkElement;
+            if (element != null)
+            {
+                if (!ReferenceEquals(element.DataContext, _viewModel))
+                {
+                    element.DataContext = _viewModel;
+                }
+                return;
+            }
+            FrameworkContentElement contentElement = Content as FrameworkContentElement;
+            if (contentElement != null && !ReferenceEquals(contentElement.DataContext, _viewModel))
+            {
+                contentElement.DataContext = _viewModel;
+            }
+        }
+
+        /// <summary>
+        /// A public one-parameter constructor whose parameter accepts dataContext (the most
+        /// specific one if several do), or null.
+        /// </summary>
+        private static ConstructorInfo FindInjectingConstructor(Type viewModelType, object dataContext)
+        {
+            if (dataContext == null)
+            {
+                return null;
+            }
+            ConstructorInfo best = null;
+            foreach (ConstructorInfo ctor in viewModelType.GetConstructors(BindingFlags.Public | BindingFlags.Instance))
+            {
+                ParameterInfo[] parameters = ctor.GetParameters();
+                if (parameters.Length == 1 && parameters[0].ParameterType.IsInstanceOfType(dataContext)
+                    && (best == null || best.GetParameters()[0].ParameterType.IsAssignableFrom(parameters[0].ParameterType)))
+                {
+                    best = ctor;
+                }
+            }
+            return best;
+        }
+
+        private static IViewModel Construct(ConstructorInfo ctor, object[] arguments)
+        {
+            try
+            {
+                return (IViewModel)ctor.Invoke(arguments);
+            }
+            catch (TargetInvocationException ex)
+            {
+                ExceptionDispatchInfo.Capture(ex.InnerException ?? ex).Throw();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// ViewModel of the nearest ancestor Catel UserControl (visual tree, else logical tree).
+        /// </summary>
+        private IViewModel FindParentViewModel()
+        {
+            DependencyObject current = GetParentObject(this);
+            while (current != null)
+            {
+                UserControl parent = current as UserControl;
+                if (parent != null)
+                {
+                    IViewModel viewModel = parent.ViewModel;
+                    if (viewModel != null)
+                    {
+                        return viewModel;
+                    }
+                }
+                current = GetParentObject(current);
+            }
+            return null;
+        }
+
+        private static DependencyObject GetParentObject(DependencyObject child)
+        {
+            DependencyObject parent = null;
+            if (child is Visual || child is Visual3D)
+            {
+                parent = VisualTreeHelper.GetParent(child);
+            }
+            return parent ?? LogicalTreeHelper.GetParent(child);
+        }
+    }
+}
