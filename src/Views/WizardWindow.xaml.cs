@@ -18,6 +18,7 @@ namespace RalleVan.Views
     using Catel.MVVM;
     using Catel.MVVM.Services;
     using ElretraRegistrarLib;
+    using RalleVan.Common;
     using RalleVan.Localization;
     using RalleVan.Models;
     using RalleVan.ViewModels;
@@ -58,6 +59,30 @@ namespace RalleVan.Views
         /// means none.
         /// </summary>
         private int _outGoingConnectionId;
+
+        public WizardWindow()
+        {
+            InitializeComponent();
+
+            incomingConnections = new Dictionary<int, IncomingConnection>();
+            incomingConnectionLock = new object();
+            _ErrorListModel = new ErrorsListModel();
+            // The library keeps its own work files (listings, previews, thumbnails) beside its
+            // config file; ProgressCallback leaves transfers of those out of the progress view.
+            _ultraSyncPath = PathHelper.ToLongFilePath(Path.GetDirectoryName(App.Singleton.Ultrasynclib.GetConfigFilePath()));
+
+            cmProgessReportHandler = new DElretraConnectionEvents_ProgressReportEventHandler(CMConnectProgress);
+            App.Singleton.Cm.ProgressReport += cmProgessReportHandler;
+
+            IMessageMediator messageMediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
+            messageMediator.Register<bool>(this, OnFoldersExist, "FolderExist");
+            messageMediator.Register<int>(this, OnCheckForErrors, "CheckForErrors");
+            messageMediator.Register<SyncViewModel>(this, OnComplete, "TransferComplete");
+            messageMediator.Register<int>(this, OnCloseFlyout, "CloseFlyout");
+            messageMediator.Register<string>(this, OnLanguageChanged, "LanguageChanged");
+
+            DisplayPage1();
+        }
 
         #region overrides
 

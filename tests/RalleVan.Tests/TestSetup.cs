@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+namespace RalleVan.Tests
+{
+    /// <summary>
+    /// Tests that share the program's process-wide state (language context, settings, the
+    /// library's per-user store) run one after another.
+    /// </summary>
+    [CollectionDefinition("Program state", DisableParallelization = true)]
+    public class ProgramStateCollection
+    {
+    }
+
+    internal static class TestSetup
+    {
+        /// <summary>
+        /// The library keeps its users and jobs under the user's local application data; the tests
+        /// get a folder of their own (on Linux that folder comes from XDG_DATA_HOME).
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseOwnDataFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "RalleVanTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+        }
+    }
+}
