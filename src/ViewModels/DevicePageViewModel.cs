@@ -43,6 +43,7 @@ namespace RalleVan.ViewModels
         public DevicePageModel DevicePageModel
         {
             get { return GetValue<DevicePageModel>(DevicePageModelProperty); }
+            private set { SetValue(DevicePageModelProperty, value); }
         }
         /// <summary>
         /// Register the DevicePageModel property so it is known in the class.
@@ -124,6 +125,7 @@ namespace RalleVan.ViewModels
         {
             Device1Selected = new Command<MyDeviceModel>(OnDevice1SelectedExecute);
             Device2Selected = new Command<MyDeviceModel>(OnDevice2SelectedExecute);
+            DevicePageModel = new DevicePageModel();
 
             // Both selections start as placeholder models so the view has something to bind to
             // before the user chooses.

@@ -1,5 +1,3 @@
-using Catel.IoC;
-using Catel.Messaging;
 using RalleVan.Models;
 using RalleVan.ViewModels;
 using Xunit;
@@ -13,27 +11,16 @@ namespace RalleVan.Tests
     [Collection("Program state")]
     public class RegistrationTests
     {
-        bool? cancelledWhenClosed;
-        RegistrationModel model;
-
-        void OnComplete(int code)
-        {
-            cancelledWhenClosed = model.Cancelled;
-        }
-
         [Fact]
         public void ButtonClearsCancelledBeforeTheDialogCloses()
         {
-            model = new RegistrationModel();
+            RegistrationModel model = new RegistrationModel();
             model.Cancelled = true;
             RegistrationDialogViewModel vm = new RegistrationDialogViewModel(model);
             vm.FirstName = "Ada";
-            IMessageMediator mediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
-            mediator.Register<int>(this, OnComplete, "RegistrationComplete");
 
-            vm.DoRegister.Execute();
+            bool cancelledWhenClosed = TestSetup.OnMessage<int, bool>("RegistrationComplete", code => model.Cancelled, () => vm.DoRegister.Execute());
 
-            mediator.Unregister<int>(this, OnComplete, "RegistrationComplete");
             Assert.False(cancelledWhenClosed);
             Assert.Equal("Ada", model.FirstName);
         }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Catel.IoC;
+using Catel.Messaging;
 using Xunit;
 
 namespace RalleVan.Tests
@@ -26,6 +28,21 @@ namespace RalleVan.Tests
             string folder = Path.Combine(Path.GetTempPath(), "RalleVanTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+        }
+
+        /// <summary>
+        /// Runs act and returns what probe read when the message with this tag arrived (the
+        /// dialog windows close on these messages, and their callers read the model after that).
+        /// </summary>
+        internal static TResult OnMessage<TPayload, TResult>(string tag, Func<TPayload, TResult> probe, Action act)
+        {
+            TResult seen = default(TResult);
+            Action<TPayload> handler = payload => seen = probe(payload);
+            IMessageMediator mediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
+            mediator.Register<TPayload>(handler.Target, handler, tag);
+            act();
+            mediator.Unregister<TPayload>(handler.Target, handler, tag);
+            return seen;
         }
     }
 }
