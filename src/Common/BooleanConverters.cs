@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
+using System.Windows.Media.Imaging;
 using System.Globalization;
 
 namespace RalleVan.Common
@@ -70,7 +71,8 @@ namespace RalleVan.Common
         }
     } //*Class
 
-    /// Arrow enum to image converter
+    /// Arrow enum to image converter. Image.Source takes an ImageSource: the binding does not
+    /// convert what a converter returns, so a Uri would leave the image empty.
     public sealed class DirectionEnumToImageConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo language)
@@ -80,11 +82,11 @@ namespace RalleVan.Common
             switch ((Models.FolderPairModel.Directions)value)
             {
                 case Models.FolderPairModel.Directions.Bidirectional:
-                    return new Uri("pack://application:,,,/Assets/Biarrow.png");
+                    return new BitmapImage(new Uri("pack://application:,,,/Assets/Biarrow.png"));
                 case Models.FolderPairModel.Directions.Left:
-                    return new Uri("pack://application:,,,/Assets/Ltarrow.png");
+                    return new BitmapImage(new Uri("pack://application:,,,/Assets/Ltarrow.png"));
                 case Models.FolderPairModel.Directions.Right:
-                    return new Uri("pack://application:,,,/Assets/Rtarrow.png");
+                    return new BitmapImage(new Uri("pack://application:,,,/Assets/Rtarrow.png"));
                 // A direction with no image gives null, so the image is left empty.
                 default:
                     return null;

@@ -629,19 +629,21 @@ namespace RalleVan.ViewModels
             try
             {
                 SyncJobObject SJO = App.Singleton.Ultrasynclib.GetSyncJob(theSyncJobName);
-                // The left path goes through GetProperPath and the right path does not, because
-                // they must match how the job stores each side.
+                // Both paths take the form UpdateFromFolderPairs stores: GetProperPath with a
+                // trailing '/'.
                 string LeftStr = fpm.LeftFolder.FolderRoot + fpm.LeftFolder.FolderRemainder;
-                LeftStr = PathHelper.GetProperPath(LeftStr, false, false);
+                LeftStr = PathHelper.GetProperPath(LeftStr, false, false).TrimEnd('/') + "/";
                 string RightStr = fpm.RightFolder.FolderRoot + fpm.RightFolder.FolderRemainder;
+                RightStr = PathHelper.GetProperPath(RightStr, false, false).TrimEnd('/') + "/";
                 if (SJO != null)
                 {                    
-                    for (uint i = 0; i < SJO.fileSetLength; ++i)
+                    // Walks from the end, so removing an entry does not skip the one after it.
+                    for (uint i = SJO.fileSetLength; i > 0; --i)
                     {
                         string l;
                         string r;
                         SyncDirection direction;
-                        SJO.GetFilesetEntry(i, out l, out r, out direction);
+                        SJO.GetFilesetEntry(i - 1, out l, out r, out direction);
                         // A job entry is removed only when both its left and right paths match.
                         if (l == LeftStr && r == RightStr)
                         {
