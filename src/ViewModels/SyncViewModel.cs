@@ -122,14 +122,12 @@ namespace RalleVan.ViewModels
                     //if previewfile finished successfully then preview file will contain the name of the preview file if an error occured then there will be no name and this will return an empty string
                     string PreviewFile = ultrasyncConnection.previewFile;
                     
-                    // thumbDir is everything before the last '/', e.g. "x/y/preview.xml" gives
-                    // "x/y". Remote thumbnails are fetched into that folder.
-                    int lastslash = PreviewFile.LastIndexOf("/");
-                    thumbDir = PreviewFile.Substring(0, PreviewFile.LastIndexOf("/"));
-                    
                     //this should never happen but to protect against microsoft doing something unexpected I'm going to put protection here.
                     if (PreviewFile != null)
                     {
+                        // thumbDir is everything before the last '/', e.g. "x/y/preview.xml" gives
+                        // "x/y". Remote thumbnails are fetched into that folder.
+                        thumbDir = PreviewFile.Substring(0, PreviewFile.LastIndexOf("/"));
                         TTrace.Debug.Send(String.Format("Preview file: {0}", PreviewFile));
                         XmlDocument doc = new XmlDocument();
                         doc.Load(PreviewFile);
@@ -254,7 +252,7 @@ namespace RalleVan.ViewModels
                                     else
                                     {
                                         TotalFileSize += pair.RightFile.FileSize;
-                                        file2.LongFilePath = PathHelper.ToLongFilePath(pair.LeftFile.FilePath);
+                                        file2.LongFilePath = PathHelper.ToLongFilePath(pair.RightFile.FilePath);
                                     }
                                     file1.IsLocal = true;
                                     file2.IsLocal = false;
@@ -710,6 +708,8 @@ namespace RalleVan.ViewModels
             ConflictPairModel pair = new ConflictPairModel(leftModel, rightModel);
             pair.ConflictIndex = conflictIndex;
             cdvm.ConflictModel.ConflictPairs.Add(pair);
+            // GoNext zeroes the count before the preview and the summary shows it.
+            Conflicts++;
 
         }
 
@@ -907,6 +907,10 @@ namespace RalleVan.ViewModels
             }
             FromFiles.Clear();
             OverallCurrentProgress = 0;
+            // The totals and conflicts of this preview and sync must not carry into the next.
+            TotalFileSize = 0;
+            TransferredSoFar = 0;
+            cdvm.ConflictModel.ConflictPairs.Clear();
         }
 
 
@@ -967,6 +971,11 @@ namespace RalleVan.ViewModels
             {
                 for (; i < folderPairs.Count; i++)
                 {
+                    if (folderPairs[i].LeftFolder == null || folderPairs[i].RightFolder == null)
+                    {
+                        TTrace.Debug.Send("Null Folder Paired trapped in SyncViewModel");
+                        return false;
+                    }
                     if ((folderPairs[i].LeftFolderRoot.FolderType == FolderModel.FolderTypes.Other) && (folderPairs[i].LeftFolder.FolderRemainder == null))
                     {
                         TTrace.Debug.Send("No Other Folder Set");
