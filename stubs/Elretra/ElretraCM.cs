@@ -18,31 +18,23 @@ namespace ElretraUltrasyncLib
     {
         private readonly object gate = new object();
         private readonly Dictionary<int, ElretraConnection> connections = new Dictionary<int, ElretraConnection>();
-        private readonly HashSet<ConnectionType> enabled = new HashSet<ConnectionType>();
         private bool discovering;
         private byte[] advertised = Array.Empty<byte>();
         private int lastId;
 
-        internal readonly UltrasyncLib Lib;
-
-        internal ElretraCM(UltrasyncLib lib)
+        internal ElretraCM()
         {
-            Lib = lib;
         }
 
         /// <summary>Raised for connect steps: ConnectComplete / ConnectFailed / Disconnected, for +id and -id.</summary>
         public event DElretraConnectionEvents_ProgressReportEventHandler ProgressReport;
 
-        /// <summary>Enables a transport. There is no Intel STC relay here, so that one throws.</summary>
+        /// <summary>Enables a transport: plain TCP is always there; there is no Intel STC relay here, so that one throws.</summary>
         public void EnableConnectionType(ConnectionType t)
         {
             if (t == ConnectionType.IntelSTCConnectionType)
             {
                 throw new NotSupportedException("No Intel STC relay is available on this machine.");
-            }
-            lock (gate)
-            {
-                enabled.Add(t);
             }
         }
 
@@ -98,7 +90,7 @@ namespace ElretraUltrasyncLib
         /// <summary>
         /// Connects and returns at once. ProgressReport(id, ConnectComplete) and then (-id, ConnectComplete)
         /// for the incoming half follow on the caller's synchronisation context (on a worker when there is
-        /// none); ConnectFailed when the device cannot be reached (STC: no relay; SSL: no SSL port).
+        /// none); ConnectFailed for any other transport (STC: no relay; SSL: no SSL port).
         /// </summary>
         public void ConnectAsync(DiscoveredDevice dev, int id, ConnectionType t)
         {
@@ -110,9 +102,7 @@ namespace ElretraUltrasyncLib
             bool ok;
             lock (gate)
             {
-                ok = id > 0 && !connections.ContainsKey(id) && !connections.ContainsKey(-id)
-                    && t == ConnectionType.TCPConnectionType && enabled.Contains(t)
-                    && dev.type != ConnectionType.IntelSTCConnectionType && (dev.Capabilities & Capabilities.IsSTCUser) == 0;
+                ok = id > 0 && !connections.ContainsKey(id) && !connections.ContainsKey(-id) && t == ConnectionType.TCPConnectionType;
                 if (ok)
                 {
                     Link link = new Link(this, id, context);
@@ -217,13 +207,16 @@ namespace ElretraUltrasyncLib
     /// <summary>A connection through the Intel STC relay. There is no relay here, so none is ever made.</summary>
     public class STCConnection : ElretraConnection
     {
-        internal STCConnection(Link link, bool self)
-            : base(link, ConnectionType.IntelSTCConnectionType)
+        private STCConnection()
+            : base(null, ConnectionType.IntelSTCConnectionType)
         {
-            isSelf = self;
         }
 
-        public bool isSelf { get; }
+        /// <summary>Whether the relay connects the user to himself; never, as there is no relay.</summary>
+        public bool isSelf
+        {
+            get { return false; }
+        }
     }
 
     /// <summary>A device found by discovery or made for a relay session.</summary>
@@ -277,9 +270,10 @@ namespace ElretraUltrasyncLib
     /// </summary>
     internal sealed class Link
     {
+        private readonly object gate = new object();
         private int closed;
-        private ultrasyncConnection outgoing;
-        private ultrasyncConnection incoming;
+        private volatile ultrasyncConnection outgoing;
+        private volatile ultrasyncConnection incoming;
 
         internal readonly ElretraCM Cm;
         internal readonly int Id;
@@ -304,15 +298,23 @@ namespace ElretraUltrasyncLib
             return id > 0 ? outgoing : incoming;
         }
 
-        internal void SetHalf(int id, ultrasyncConnection c)
+        /// <summary>The session of this half, made on the first call.</summary>
+        internal ultrasyncConnection CreateHalf(int id)
         {
-            if (id > 0)
+            lock (gate)
             {
-                outgoing = c;
-            }
-            else
-            {
-                incoming = c;
+                if (Half(id) == null)
+                {
+                    if (id > 0)
+                    {
+                        outgoing = new ultrasyncConnection(this, id);
+                    }
+                    else
+                    {
+                        incoming = new ultrasyncConnection(this, id);
+                    }
+                }
+                return Half(id);
             }
         }
 
@@ -361,8 +363,6 @@ namespace ElretraUltrasyncLib
             Connected = false;
             IncomingStarted.Set();
             Cm.Forget(Id);
-            Cm.Lib.Forget(Id);
-            Cm.Lib.Forget(-Id);
             foreach (int x in new[] { Id, -Id })
             {
                 ultrasyncConnection half = Half(x);

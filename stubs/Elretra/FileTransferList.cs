@@ -11,7 +11,7 @@ namespace ElretraUltrasyncLib
     /// <summary>Files to fetch: local destination and remote source per entry.</summary>
     public class FileTransferList
     {
-        private readonly List<FileTransferListEntry> entries = new List<FileTransferListEntry>();
+        internal readonly List<FileTransferListEntry> Entries = new List<FileTransferListEntry>();
 
         internal FileTransferList()
         {
@@ -20,19 +20,8 @@ namespace ElretraUltrasyncLib
         public FileTransferListEntry AddEntry(string localPath, string remotePath)
         {
             FileTransferListEntry e = new FileTransferListEntry(localPath, remotePath);
-            lock (entries)
-            {
-                entries.Add(e);
-            }
+            Entries.Add(e);
             return e;
-        }
-
-        internal FileTransferListEntry[] Entries()
-        {
-            lock (entries)
-            {
-                return entries.ToArray();
-            }
         }
     }
 

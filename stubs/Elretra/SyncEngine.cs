@@ -42,7 +42,6 @@ namespace ElretraUltrasyncLib
         public string Rel;
         public string Rel2;
         public bool Dir;
-        public long Size;
         public bool New;
         public int Conflict = -1;
         public int ConflictType;
@@ -124,7 +123,7 @@ namespace ElretraUltrasyncLib
         public Options Options;
         public readonly List<PairJob> Pairs = new List<PairJob>();
         public readonly List<Act> Acts = new List<Act>();
-        public readonly List<Act> Conflicts = new List<Act>();
+        public int ConflictCount;
         public readonly Dictionary<int, ConflictResolution> Choices = new Dictionary<int, ConflictResolution>();
     }
 
@@ -360,14 +359,14 @@ namespace ElretraUltrasyncLib
                     {
                         if (p.Put)
                         {
-                            acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, Size = l.Size, L = l, R = r });
+                            acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, R = r });
                         }
                     }
                     else if (hasS && !lc && rc)
                     {
                         if (p.Get)
                         {
-                            acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, Size = r.Size, L = l, R = r });
+                            acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, L = l, R = r });
                         }
                     }
                     else
@@ -384,7 +383,7 @@ namespace ElretraUltrasyncLib
                     }
                     else if (p.Put && o.CreateMissing)
                     {
-                        acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, Size = l.Size, L = l, New = !hasS });
+                        acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, New = !hasS });
                     }
                 }
                 else
@@ -396,7 +395,7 @@ namespace ElretraUltrasyncLib
                     }
                     else if (p.Get && o.CreateMissing)
                     {
-                        acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, Size = r.Size, R = r, New = !hasS });
+                        acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, R = r, New = !hasS });
                     }
                 }
             }
@@ -496,17 +495,15 @@ namespace ElretraUltrasyncLib
                 }
                 if (toRemote && p.Put)
                 {
-                    acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, Size = l.Size, L = l, R = r });
+                    acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, R = r });
                 }
                 else if (!toRemote && p.Get)
                 {
-                    acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, Size = r.Size, L = l, R = r });
+                    acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, L = l, R = r });
                 }
                 return;
             }
-            Act a = new Act { Op = Op.Conflict, Pair = p, Rel = rel, L = l, R = r, Conflict = plan.Conflicts.Count, ConflictType = type };
-            plan.Conflicts.Add(a);
-            acts.Add(a);
+            acts.Add(new Act { Op = Op.Conflict, Pair = p, Rel = rel, L = l, R = r, Conflict = plan.ConflictCount++, ConflictType = type });
         }
 
         /// <summary>
@@ -544,7 +541,6 @@ namespace ElretraUltrasyncLib
                 {
                     d.Op = Op.MoveLocal;
                     d.Rel2 = match[0].Rel;
-                    d.Size = d.L.Size;
                     acts.Remove(match[0]);
                     match.Clear();
                 }
@@ -552,7 +548,6 @@ namespace ElretraUltrasyncLib
                 {
                     d.Op = Op.MoveRemote;
                     d.Rel2 = match[0].Rel;
-                    d.Size = d.R.Size;
                     acts.Remove(match[0]);
                     match.Clear();
                 }
@@ -614,7 +609,7 @@ namespace ElretraUltrasyncLib
                 case Op.MakeRemote:
                 case Op.Put:
                     w.WriteStartElement("PUT");
-                    w.WriteAttributeString("sz", Hex(a.Size));
+                    w.WriteAttributeString("sz", a.Dir ? "0" : Hex(a.L.Size));
                     Folder(w, a);
                     w.WriteCData(p.LLong(a.Rel));
                     break;
@@ -632,7 +627,7 @@ namespace ElretraUltrasyncLib
                 case Op.MakeLocal:
                 case Op.Get:
                     w.WriteStartElement("GET");
-                    w.WriteAttributeString("sz", Hex(a.Size));
+                    w.WriteAttributeString("sz", a.Dir ? "0" : Hex(a.R.Size));
                     w.WriteAttributeString("Remote", "1");
                     Folder(w, a);
                     w.WriteCData(p.RLong(a.Rel));
@@ -811,10 +806,10 @@ namespace ElretraUltrasyncLib
                     Move(p.RNative(a.Rel), p.RNative(a.Rel2), p.RLong(a.Rel), true);
                     break;
                 case Op.Put:
-                    Copy(p.LNative(a.Rel), p.RNative(a.Rel), UltrasyncProgress.SendingFile, UltrasyncProgress.FileSent, p.LLong(a.Rel), false);
+                    Copy(p, a.Rel, true);
                     break;
                 case Op.Get:
-                    Copy(p.RNative(a.Rel), p.LNative(a.Rel), UltrasyncProgress.ReceivingFile, UltrasyncProgress.FileReceiveStatus, p.LLong(a.Rel), true);
+                    Copy(p, a.Rel, false);
                     break;
                 case Op.Conflict:
                     Resolve(a);
@@ -848,15 +843,7 @@ namespace ElretraUltrasyncLib
             }
             bool toRemote = choice == ConflictResolution.eConflictAlwaysCopyFromLocal
                 || (choice == ConflictResolution.eConflictAlwaysCopyNewest && a.L.Time > a.R.Time);
-            PairJob p = a.Pair;
-            if (toRemote)
-            {
-                Copy(p.LNative(a.Rel), p.RNative(a.Rel), UltrasyncProgress.SendingFile, UltrasyncProgress.FileSent, p.LLong(a.Rel), false);
-            }
-            else
-            {
-                Copy(p.RNative(a.Rel), p.LNative(a.Rel), UltrasyncProgress.ReceivingFile, UltrasyncProgress.FileReceiveStatus, p.LLong(a.Rel), true);
-            }
+            Copy(a.Pair, a.Rel, toRemote);
         }
 
         /// <summary>Reports one event; false once the program asked to cancel.</summary>
@@ -873,9 +860,19 @@ namespace ElretraUltrasyncLib
             return !cancelled;
         }
 
-        /// <summary>Copies in chunks through a temporary file, reporting the bytes of this file so far; keeps the write time.</summary>
-        private void Copy(string source, string target, UltrasyncProgress progress, UltrasyncProgress done, string shown, bool remote)
+        /// <summary>
+        /// Copies a file of the pair to the remote side (SendingFile, FileSent) or from it (ReceivingFile,
+        /// FileReceiveStatus), in chunks through a temporary file, reporting the bytes of this file so far
+        /// under its local path (as the preview shows it); keeps the write time.
+        /// </summary>
+        private void Copy(PairJob p, string rel, bool toRemote)
         {
+            string source = toRemote ? p.LNative(rel) : p.RNative(rel);
+            string target = toRemote ? p.RNative(rel) : p.LNative(rel);
+            UltrasyncProgress progress = toRemote ? UltrasyncProgress.SendingFile : UltrasyncProgress.ReceivingFile;
+            UltrasyncProgress done = toRemote ? UltrasyncProgress.FileSent : UltrasyncProgress.FileReceiveStatus;
+            string shown = p.LLong(rel);
+            bool remote = !toRemote;
             string part = target + SyncEngine.PartSuffix;
             ulong bytes = 0;
             int status = 0;

@@ -367,8 +367,8 @@ namespace ElretraUltrasyncLib
         }
     }
 
-    /// <summary>Sizes and last-write times (UTC ticks) of one path on the local (L) and remote (R) side.</summary>
-    internal struct Rec : IEquatable<Rec>
+    /// <summary>Sizes and last-write times (UTC ticks) of one path on the local (L) and remote (R) side; equal when all are.</summary>
+    internal record struct Rec
     {
         public bool Dir;
         public long LSize;
@@ -392,21 +392,6 @@ namespace ElretraUltrasyncLib
                 RSize = (long)x.Attribute("rs"),
                 RTime = (long)x.Attribute("rt"),
             };
-        }
-
-        public bool Equals(Rec other)
-        {
-            return Dir == other.Dir && LSize == other.LSize && LTime == other.LTime && RSize == other.RSize && RTime == other.RTime;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Rec r && Equals(r);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(Dir, LSize, LTime, RSize, RTime);
         }
     }
 }

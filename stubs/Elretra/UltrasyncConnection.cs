@@ -336,32 +336,14 @@ namespace ElretraUltrasyncLib
                 if (clock.ElapsedMilliseconds >= 250)
                 {
                     clock.Restart();
-                    if (RunningTotals(files, bytes, dirs - 1) == CallbackReturn.CancelAllTransfers)
+                    // LsRunningTotals: iFileIndex = files, bytes, status = subfolders so far, path null
+                    if (Progress(UltrasyncProgress.LsRunningTotals, null, (int)Math.Min(files, int.MaxValue), bytes, (int)Math.Min(dirs - 1, int.MaxValue), true) == CallbackReturn.CancelAllTransfers)
                     {
                         return false;
                     }
                 }
             }
             return true;
-        }
-
-        /// <summary>LsRunningTotals on the calling thread: iFileIndex = files, bytes = bytes, status = subfolders so far, path null.</summary>
-        private CallbackReturn RunningTotals(long files, ulong bytes, long subfolders)
-        {
-            UltrasyncConnectionCallbacks cb = callbacks;
-            if (cb == null)
-            {
-                return CallbackReturn.ContinueOperation;
-            }
-            try
-            {
-                return cb.ProgressCallback(id, UltrasyncProgress.LsRunningTotals, null, (int)Math.Min(files, int.MaxValue), bytes, (int)Math.Min(subfolders, int.MaxValue), true);
-            }
-            catch (Exception e)
-            {
-                Trace.WriteLine("Elretra: ProgressCallback threw: " + e);
-                return CallbackReturn.ContinueOperation;
-            }
         }
 
         private static bool Entry(XmlWriter w, string element, string nativePath, string attribute, string value)
@@ -445,7 +427,7 @@ namespace ElretraUltrasyncLib
         {
             lock (syncGate)
             {
-                if (plan == null || conflictIndex >= plan.Conflicts.Count)
+                if (plan == null || conflictIndex >= plan.ConflictCount)
                 {
                     Trace.WriteLine("Elretra: no conflict " + conflictIndex + " in the current preview");
                     return;
@@ -523,6 +505,7 @@ namespace ElretraUltrasyncLib
             }
         }
 
+        /// <summary>ProgressCallback on the calling thread; a callback's exception is traced and the work goes on.</summary>
         private CallbackReturn Progress(UltrasyncProgress ev, string path, int index, ulong bytes, int status, bool remote)
         {
             UltrasyncConnectionCallbacks cb = callbacks;
@@ -595,7 +578,7 @@ namespace ElretraUltrasyncLib
                 throw new ArgumentNullException(nameof(list));
             }
             bool ok = true;
-            foreach (FileTransferListEntry e in list.Entries())
+            foreach (FileTransferListEntry e in list.Entries)
             {
                 if (link.Closed || !link.Connected)
                 {

@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace ElretraUltrasyncLib
@@ -19,14 +18,7 @@ namespace ElretraUltrasyncLib
     /// </summary>
     public class UltrasyncLib
     {
-        private readonly object gate = new object();
-        private readonly Dictionary<int, ultrasyncConnection> sessions = new Dictionary<int, ultrasyncConnection>();
-        private readonly ElretraCM cm;
-
-        public UltrasyncLib()
-        {
-            cm = new ElretraCM(this);
-        }
+        private readonly ElretraCM cm = new ElretraCM();
 
         /// <summary>Path of the per-user config file; written with the default port when missing.</summary>
         public string GetConfigFilePath()
@@ -54,37 +46,19 @@ namespace ElretraUltrasyncLib
         /// <summary>The session with this id, or null before CreateConnection and after Disconnect.</summary>
         public ultrasyncConnection GetConnection(int id)
         {
-            lock (gate)
-            {
-                ultrasyncConnection c;
-                sessions.TryGetValue(id, out c);
-                return c;
-            }
+            Link link = cm.FindLink(id);
+            return link == null ? null : link.Half(id);
         }
 
-        /// <summary>Creates the session over the connection-manager connection with this id.</summary>
+        /// <summary>Creates the session over the open connection-manager connection with this id (once; later calls return it).</summary>
         public ultrasyncConnection CreateConnection(int id)
         {
             Link link = cm.FindLink(id);
             if (link == null)
             {
-                throw new ArgumentException("There is no connection with id " + id + ".", nameof(id));
+                throw new ArgumentException("There is no open connection with id " + id + ".", nameof(id));
             }
-            lock (gate)
-            {
-                if (link.Closed)
-                {
-                    throw new InvalidOperationException("Connection " + id + " has been closed.");
-                }
-                ultrasyncConnection c;
-                if (!sessions.TryGetValue(id, out c))
-                {
-                    c = new ultrasyncConnection(link, id);
-                    sessions[id] = c;
-                    link.SetHalf(id, c);
-                }
-                return c;
-            }
+            return link.CreateHalf(id);
         }
 
         /// <summary>The job of this name (the same instance within a run), or null when there is none.</summary>
@@ -97,14 +71,6 @@ namespace ElretraUltrasyncLib
         public SyncJobObject CreateSyncJob(string jobName)
         {
             return SyncJobObject.Create(jobName);
-        }
-
-        internal void Forget(int id)
-        {
-            lock (gate)
-            {
-                sessions.Remove(id);
-            }
         }
     }
 
@@ -252,7 +218,6 @@ namespace ElretraUltrasyncLib
     internal static class Store
     {
         private static readonly object gate = new object();
-        private static int counter;
 
         /// <summary>LocalApplicationData/Elretra/UltraSync (created when missing).</summary>
         internal static string Root
@@ -313,8 +278,7 @@ namespace ElretraUltrasyncLib
         /// <summary>A new, unique work file path (with '/' separators).</summary>
         internal static string NewWorkFile(string kind)
         {
-            string name = kind + "-" + Interlocked.Increment(ref counter) + "-" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".xml";
-            return Path.Combine(Folder("Work"), name).Replace('\\', '/');
+            return Path.Combine(Folder("Work"), kind + "-" + Guid.NewGuid().ToString("N") + ".xml").Replace('\\', '/');
         }
 
         /// <summary>Saves a document through a temporary file, so a failed write leaves the old file.</summary>
@@ -385,7 +349,7 @@ namespace ElretraUltrasyncLib
                 return 206;
             }
             int h = e.HResult;
-            int code;
+            int code = -1;                           // no Win32 equivalent: the library's own code
             if (((uint)h >> 16) == 0x8007)
             {
                 code = h & 0xFFFF;                   // a Win32 error as HRESULT
@@ -393,10 +357,6 @@ namespace ElretraUltrasyncLib
             else if (!OperatingSystem.IsWindows() && h > 0 && h < 0x10000)
             {
                 code = FromErrno(h);                 // Unix: the errno
-            }
-            else
-            {
-                code = h & 0xFFFF;
             }
             return code > 1 ? code : -1;
         }
@@ -420,7 +380,7 @@ namespace ElretraUltrasyncLib
                 case 39:
                     return 145;     // ENOTEMPTY: directory not empty
                 default:
-                    return errno;
+                    return -1;      // no Win32 equivalent
             }
         }
     }
