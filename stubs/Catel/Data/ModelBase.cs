@@ -3,10 +3,8 @@
 // PropertyData, defaults, change notification, Clone and the serialization constructor.
 // Names no WPF type, so models run without WPF (tests on Linux).
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Reflection;
 using System.Runtime.Serialization;
 
 namespace Catel.Data
@@ -18,8 +16,7 @@ namespace Catel.Data
     /// property reads as its registered default. SetValue is thread-safe and raises
     /// PropertyChanged on the calling thread when the value changes.
     /// </summary>
-    [Serializable]
-    public abstract class ModelBase : INotifyPropertyChanged, ISerializable
+    public abstract class ModelBase : INotifyPropertyChanged
     {
         /// <summary>
         /// The type RegisterProperty returns. Being nested here, the name PropertyData inside every
@@ -28,24 +25,15 @@ namespace Catel.Data
         /// </summary>
         public sealed class PropertyData : Catel.Data.PropertyData
         {
-            internal PropertyData(string name, Type type, object defaultValue,
-                EventHandler<PropertyChangedEventArgs> propertyChangedEventHandler, bool includeInSerialization)
-                : base(name, type, defaultValue, propertyChangedEventHandler, includeInSerialization)
+            internal PropertyData(string name, Type type, object defaultValue)
+                : base(name, type, defaultValue)
             {
             }
         }
 
-        /// <summary>
-        /// Registered properties of each runtime type, found from its static PropertyData fields
-        /// (the registered name always equals the CLR property name).
-        /// </summary>
-        private static readonly ConcurrentDictionary<Type, Dictionary<string, Catel.Data.PropertyData>> s_propertiesByType =
-            new ConcurrentDictionary<Type, Dictionary<string, Catel.Data.PropertyData>>();
-
         private object _sync = new object();
         private Dictionary<Catel.Data.PropertyData, object> _values = new Dictionary<Catel.Data.PropertyData, object>();
 
-        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected ModelBase()
@@ -53,28 +41,11 @@ namespace Catel.Data
         }
 
         /// <summary>
-        /// Serialization constructor: restores every value written by GetObjectData whose name is
-        /// a registered property of this type.
+        /// The program's models chain to this constructor, but nothing in the program serializes a
+        /// model, so it starts with the registered defaults like the parameterless one.
         /// </summary>
         protected ModelBase(SerializationInfo info, StreamingContext context)
         {
-            if (info == null)
-            {
-                return;
-            }
-            Dictionary<string, Catel.Data.PropertyData> properties = GetRegisteredProperties(GetType());
-            foreach (SerializationEntry entry in info)
-            {
-                Catel.Data.PropertyData property;
-                if (properties.TryGetValue(entry.Name, out property))
-                {
-                    object value;
-                    if (ValueConversion.TryConvert(entry.Value, property.Type, out value))
-                    {
-                        _values[property] = value;
-                    }
-                }
-            }
         }
 
         /// <summary>
@@ -86,14 +57,13 @@ namespace Catel.Data
         /// <summary>
         /// Registers a property. defaultValue null on a value type means default(type); a number
         /// of another numeric type is converted to <paramref name="type"/>.
-        /// <paramref name="propertyChangedEventHandler"/>, when given, is called with the instance
-        /// after each change; <paramref name="includeInSerialization"/> false leaves the value out
-        /// of GetObjectData.
+        /// The last two parameters are there for the program's five-argument call, which passes
+        /// no handler and false; nothing in the program serializes, so neither has an effect.
         /// </summary>
         protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null,
             EventHandler<PropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
         {
-            return new PropertyData(name, type, defaultValue, propertyChangedEventHandler, includeInSerialization);
+            return new PropertyData(name, type, defaultValue);
         }
 
         /// <summary>
@@ -103,7 +73,7 @@ namespace Catel.Data
         protected static PropertyData RegisterProperty<T>(string name, Type type, T defaultValue,
             EventHandler<PropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
         {
-            return new PropertyData(name, type, defaultValue, propertyChangedEventHandler, includeInSerialization);
+            return new PropertyData(name, type, defaultValue);
         }
 
         /// <summary>
@@ -112,26 +82,12 @@ namespace Catel.Data
         protected T GetValue<T>(Catel.Data.PropertyData property)
         {
             object value = GetValueObject(property);
-            if (value is T)
-            {
-                return (T)value;
-            }
-            if (value == null)
-            {
-                return default(T);
-            }
-            object converted;
-            if (ValueConversion.TryConvert(value, typeof(T), out converted) && converted is T)
-            {
-                return (T)converted;
-            }
-            throw new InvalidCastException(string.Format("Property '{0}' holds a {1}, which cannot be read as {2}.",
-                property.Name, value.GetType().FullName, typeof(T).FullName));
+            return value == null ? default(T) : (T)value;
         }
 
         /// <summary>
-        /// Stores the value (converted to the declared type) in this instance and raises
-        /// PropertyChanged when it differs from the previous one. Safe from any thread.
+        /// Stores the value in this instance and raises PropertyChanged when it differs from the
+        /// previous one. Safe from any thread.
         /// </summary>
         protected void SetValue(Catel.Data.PropertyData property, object value)
         {
@@ -141,6 +97,8 @@ namespace Catel.Data
         /// <summary>
         /// A new instance of the same runtime type holding copies of the stored values, with no
         /// PropertyChanged subscribers. Values are copied as stored, not through the setters.
+        /// Meant for models (the program clones FolderModel only): a view model's copy would share
+        /// the original's model subscriptions.
         /// </summary>
         public object Clone()
         {
@@ -151,36 +109,13 @@ namespace Catel.Data
             {
                 copy._values = new Dictionary<Catel.Data.PropertyData, object>(_values);
             }
-            copy.OnCloned();
             return copy;
-        }
-
-        /// <summary>
-        /// Writes the stored values registered with includeInSerialization true.
-        /// </summary>
-        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            if (info == null) throw new ArgumentNullException("info");
-            KeyValuePair<Catel.Data.PropertyData, object>[] values;
-            lock (_sync)
-            {
-                values = new KeyValuePair<Catel.Data.PropertyData, object>[_values.Count];
-                ((ICollection<KeyValuePair<Catel.Data.PropertyData, object>>)_values).CopyTo(values, 0);
-            }
-            foreach (KeyValuePair<Catel.Data.PropertyData, object> pair in values)
-            {
-                if (pair.Key.IncludeInSerialization)
-                {
-                    info.AddValue(pair.Key.Name, pair.Value);
-                }
-            }
         }
 
         #region Internals shared with ViewModelBase
 
         internal object GetValueObject(Catel.Data.PropertyData property)
         {
-            if (property == null) throw new ArgumentNullException("property");
             lock (_sync)
             {
                 object value;
@@ -198,9 +133,6 @@ namespace Catel.Data
         /// </summary>
         internal void SetValueCore(Catel.Data.PropertyData property, object value, bool fromModel)
         {
-            if (property == null) throw new ArgumentNullException("property");
-            value = ValueConversion.ConvertOrThrow(value, property.Type, property.Name);
-
             object oldValue;
             lock (_sync)
             {
@@ -214,61 +146,19 @@ namespace Catel.Data
             bool changed = !Equals(oldValue, value);
             if (changed)
             {
-                RaisePropertyChanged(property);
-            }
-            OnValueStored(property, oldValue, value, changed, fromModel);
-        }
-
-        internal virtual void OnValueStored(Catel.Data.PropertyData property, object oldValue, object newValue, bool changed, bool fromModel)
-        {
-        }
-
-        internal virtual void OnCloned()
-        {
-        }
-
-        /// <summary>
-        /// Name -> PropertyData for the registered properties of a runtime type; a property
-        /// declared in a subclass hides a base one of the same name.
-        /// </summary>
-        internal static Dictionary<string, Catel.Data.PropertyData> GetRegisteredProperties(Type type)
-        {
-            return s_propertiesByType.GetOrAdd(type, t =>
-            {
-                Dictionary<string, Catel.Data.PropertyData> result = new Dictionary<string, Catel.Data.PropertyData>(StringComparer.Ordinal);
-                for (Type current = t; current != null && current != typeof(object); current = current.BaseType)
+                PropertyChangedEventHandler handler = PropertyChanged;
+                if (handler != null)
                 {
-                    foreach (FieldInfo field in current.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (!typeof(Catel.Data.PropertyData).IsAssignableFrom(field.FieldType))
-                        {
-                            continue;
-                        }
-                        Catel.Data.PropertyData data = field.GetValue(null) as Catel.Data.PropertyData;
-                        if (data != null && !result.ContainsKey(data.Name))
-                        {
-                            result.Add(data.Name, data);
-                        }
-                    }
+                    handler(this, new PropertyChangedEventArgs(property.Name));
                 }
-                return result;
-            });
+            }
+            OnValueStored(property, value, changed, fromModel);
+        }
+
+        internal virtual void OnValueStored(Catel.Data.PropertyData property, object newValue, bool changed, bool fromModel)
+        {
         }
 
         #endregion
-
-        private void RaisePropertyChanged(Catel.Data.PropertyData property)
-        {
-            PropertyChangedEventArgs args = new PropertyChangedEventArgs(property.Name);
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, args);
-            }
-            if (property.PropertyChangedEventHandler != null)
-            {
-                property.PropertyChangedEventHandler(this, args);
-            }
-        }
     }
 }

@@ -1,10 +1,9 @@
 // Stand-in for Catel (Catel.IoC.ServiceLocator): the process-wide locator. The program registers
 // nothing itself, so Default comes holding one IMessageMediator, one IUIVisualizerService and one
-// IPleaseWaitService. Names no WPF type: the two UI services are built by separate factory
-// methods, only when first resolved, so resolving the mediator never loads WPF.
+// IPleaseWaitService. Names no WPF type: each service is made by its own lambda, compiled only
+// when that service is first resolved, so resolving the mediator never loads WPF.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Catel.Messaging;
 using Catel.MVVM.Services;
 
@@ -16,10 +15,16 @@ namespace Catel.IoC
     /// </summary>
     public class ServiceLocator : IServiceLocator
     {
-        private static readonly ServiceLocator s_default = CreateDefault();
+        private static readonly ServiceLocator s_default = new ServiceLocator();
 
-        private readonly object _sync = new object();
-        private readonly Dictionary<Type, Lazy<object>> _services = new Dictionary<Type, Lazy<object>>();
+        // Filled here and only read afterwards, so lookups need no lock; Lazy makes each service
+        // once even when first resolved by two threads at a time.
+        private readonly Dictionary<Type, Lazy<object>> _services = new Dictionary<Type, Lazy<object>>
+        {
+            { typeof(IMessageMediator), new Lazy<object>(() => new MessageMediator()) },
+            { typeof(IUIVisualizerService), new Lazy<object>(() => new UIVisualizerService()) },
+            { typeof(IPleaseWaitService), new Lazy<object>(() => new PleaseWaitService()) },
+        };
 
         private ServiceLocator()
         {
@@ -39,49 +44,11 @@ namespace Catel.IoC
         public T ResolveType<T>()
         {
             Lazy<object> entry;
-            lock (_sync)
-            {
-                _services.TryGetValue(typeof(T), out entry);
-            }
-            if (entry == null)
+            if (!_services.TryGetValue(typeof(T), out entry))
             {
                 throw new InvalidOperationException("No service is registered for " + typeof(T).FullName + ".");
             }
             return (T)entry.Value;
-        }
-
-        private void Register(Type serviceType, Func<object> factory)
-        {
-            lock (_sync)
-            {
-                _services[serviceType] = new Lazy<object>(factory, System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
-            }
-        }
-
-        private static ServiceLocator CreateDefault()
-        {
-            ServiceLocator locator = new ServiceLocator();
-            locator.Register(typeof(IMessageMediator), CreateMessageMediator);
-            locator.Register(typeof(IUIVisualizerService), CreateUIVisualizerService);
-            locator.Register(typeof(IPleaseWaitService), CreatePleaseWaitService);
-            return locator;
-        }
-
-        private static object CreateMessageMediator()
-        {
-            return new MessageMediator();
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static object CreateUIVisualizerService()
-        {
-            return new UIVisualizerService();
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static object CreatePleaseWaitService()
-        {
-            return new PleaseWaitService();
         }
     }
 }

@@ -15,7 +15,6 @@ namespace Catel.MVVM
 
         public Command(Action execute)
         {
-            if (execute == null) throw new ArgumentNullException("execute");
             _execute = execute;
         }
 
@@ -54,7 +53,6 @@ namespace Catel.MVVM
 
         public Command(Action<T> execute)
         {
-            if (execute == null) throw new ArgumentNullException("execute");
             _execute = execute;
         }
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using Catel.Data;
 
 namespace Catel.MVVM
@@ -27,8 +26,8 @@ namespace Catel.MVVM
         private static readonly ConcurrentDictionary<KeyValuePair<Type, string>, PropertyInfo> s_modelProperties =
             new ConcurrentDictionary<KeyValuePair<Type, string>, PropertyInfo>();
 
-        private object _mappingSync = new object();
-        private Dictionary<ModelSlot, Subscription> _subscriptions = new Dictionary<ModelSlot, Subscription>();
+        private readonly object _mappingSync = new object();
+        private readonly Dictionary<ModelSlot, Subscription> _subscriptions = new Dictionary<ModelSlot, Subscription>();
         private volatile IViewModel _parentViewModel;
 
         /// <summary>
@@ -77,7 +76,7 @@ namespace Catel.MVVM
 
         #region Mapping
 
-        internal override void OnValueStored(Catel.Data.PropertyData property, object oldValue, object newValue, bool changed, bool fromModel)
+        internal override void OnValueStored(Catel.Data.PropertyData property, object newValue, bool changed, bool fromModel)
         {
             MappingInfo info = GetMappingInfo(GetType());
 
@@ -98,21 +97,6 @@ namespace Catel.MVVM
                 if (model != null)
                 {
                     WriteToModel(model, mapping, newValue);
-                }
-            }
-        }
-
-        internal override void OnCloned()
-        {
-            _mappingSync = new object();
-            _subscriptions = new Dictionary<ModelSlot, Subscription>();
-            MappingInfo info = GetMappingInfo(GetType());
-            foreach (ModelSlot slot in info.ModelSlots.Values)
-            {
-                object model = GetValueObject(slot.Property);
-                if (model != null)
-                {
-                    AttachModel(slot, model);
                 }
             }
         }
@@ -167,47 +151,33 @@ namespace Catel.MVVM
             }
         }
 
+        /// <summary>
+        /// Copies the model's value into the view-model property (the program maps properties of
+        /// the same type on both sides); a model without that property is left alone.
+        /// </summary>
         private void CopyFromModel(object model, Mapping mapping)
         {
             PropertyInfo property = FindModelProperty(model.GetType(), mapping.ModelPropertyName);
-            if (property == null || property.GetGetMethod() == null || property.GetIndexParameters().Length != 0)
+            if (property == null || property.GetGetMethod() == null)
             {
-                return;
-            }
-            object value = property.GetValue(model, null);
-            object converted;
-            if (!ValueConversion.TryConvert(value, mapping.ViewModelProperty.Type, out converted))
-            {
-                Trace.TraceWarning("Catel mapping: {0}.{1} value cannot be stored in {2}.{3}.",
-                    model.GetType().Name, mapping.ModelPropertyName, GetType().Name, mapping.ViewModelProperty.Name);
                 return;
             }
             // fromModel: stored and notified on the view model, but not written back.
-            SetValueCore(mapping.ViewModelProperty, converted, true);
+            SetValueCore(mapping.ViewModelProperty, property.GetValue(model), true);
         }
 
+        /// <summary>
+        /// Sets the model's property through its public setter; an exception from that setter
+        /// reaches the caller as thrown.
+        /// </summary>
         private void WriteToModel(object model, Mapping mapping, object value)
         {
             PropertyInfo property = FindModelProperty(model.GetType(), mapping.ModelPropertyName);
-            if (property == null || property.GetSetMethod() == null || property.GetIndexParameters().Length != 0)
+            if (property == null || property.GetSetMethod() == null)
             {
                 return;
             }
-            object converted;
-            if (!ValueConversion.TryConvert(value, property.PropertyType, out converted))
-            {
-                Trace.TraceWarning("Catel mapping: {0}.{1} value cannot be stored in {2}.{3}.",
-                    GetType().Name, mapping.ViewModelProperty.Name, model.GetType().Name, mapping.ModelPropertyName);
-                return;
-            }
-            try
-            {
-                property.SetValue(model, converted, null);
-            }
-            catch (TargetInvocationException ex)
-            {
-                ExceptionDispatchInfo.Capture(ex.InnerException ?? ex).Throw();
-            }
+            property.SetValue(model, value, BindingFlags.DoNotWrapExceptions, null, null, null);
         }
 
         /// <summary>
@@ -325,6 +295,29 @@ namespace Catel.MVVM
 
             public Dictionary<Catel.Data.PropertyData, ModelSlot> ModelSlots { get; private set; }
             public Dictionary<Catel.Data.PropertyData, Mapping> Mappings { get; private set; }
+
+            /// <summary>
+            /// Name -> PropertyData from the static PropertyData fields of the type and its bases
+            /// (the registered name always equals the CLR property name); a property declared in a
+            /// subclass hides a base one of the same name.
+            /// </summary>
+            private static Dictionary<string, Catel.Data.PropertyData> GetRegisteredProperties(Type type)
+            {
+                Dictionary<string, Catel.Data.PropertyData> result = new Dictionary<string, Catel.Data.PropertyData>(StringComparer.Ordinal);
+                for (Type current = type; current != typeof(ViewModelBase); current = current.BaseType)
+                {
+                    foreach (FieldInfo field in current.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        Catel.Data.PropertyData data = typeof(Catel.Data.PropertyData).IsAssignableFrom(field.FieldType)
+                            ? (Catel.Data.PropertyData)field.GetValue(null) : null;
+                        if (data != null && !result.ContainsKey(data.Name))
+                        {
+                            result.Add(data.Name, data);
+                        }
+                    }
+                }
+                return result;
+            }
         }
 
         #endregion

@@ -11,7 +11,7 @@ namespace Catel.Messaging
     {
         /// <summary>
         /// Registers handler for messages of type T with this tag; recipient is the object the
-        /// registration belongs to (held weakly).
+        /// registration belongs to (held weakly when handler is one of its methods).
         /// </summary>
         bool Register<T>(object recipient, Action<T> handler, object tag = null);
 

@@ -4,16 +4,16 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace Catel.Messaging
 {
     /// <summary>
     /// Delivers a message to the handlers registered for exactly its type T and a tag equal to the
     /// sent one (strings compare by value; null matches null), synchronously on the sender's
-    /// thread and before SendMessage returns. Thread-safe. Recipients (and handler targets) are
-    /// held weakly: a collected recipient is dropped. An exception thrown by one handler is traced
-    /// and does not stop delivery to the others.
+    /// thread and before SendMessage returns. Thread-safe. A handler that is a method of its
+    /// recipient (as every handler in the program is) is held weakly: a collected recipient is
+    /// dropped. An exception thrown by one handler is traced and does not stop delivery to the
+    /// others.
     /// </summary>
     public class MessageMediator : IMessageMediator
     {
@@ -22,26 +22,14 @@ namespace Catel.Messaging
         private readonly object _sync = new object();
         private readonly Dictionary<Key, List<Registration>> _registrations = new Dictionary<Key, List<Registration>>();
 
-        /// <summary>
-        /// Keeps a handler target alive as long as its recipient is, when the two differ (a lambda
-        /// closure), without keeping the recipient alive.
-        /// </summary>
-        private readonly ConditionalWeakTable<object, List<object>> _keepAlive = new ConditionalWeakTable<object, List<object>>();
-
         private int _registerCount;
 
         public bool Register<T>(object recipient, Action<T> handler, object tag = null)
         {
-            if (handler == null) throw new ArgumentNullException("handler");
             Registration registration = new Registration(recipient, handler);
 
             lock (_sync)
             {
-                if (recipient != null && handler.Target != null && !ReferenceEquals(handler.Target, recipient))
-                {
-                    _keepAlive.GetOrCreateValue(recipient).Add(handler.Target);
-                }
-
                 Key key = new Key(typeof(T), tag);
                 List<Registration> list;
                 if (!_registrations.TryGetValue(key, out list))
@@ -62,7 +50,6 @@ namespace Catel.Messaging
 
         public bool Unregister<T>(object recipient, Action<T> handler, object tag = null)
         {
-            if (handler == null) throw new ArgumentNullException("handler");
             lock (_sync)
             {
                 Key key = new Key(typeof(T), tag);
@@ -116,8 +103,7 @@ namespace Catel.Messaging
                 catch (Exception ex)
                 {
                     Trace.TraceError("MessageMediator: handler {0}.{1} for {2} message (tag '{3}') threw: {4}",
-                        registration.Method.DeclaringType != null ? registration.Method.DeclaringType.Name : "?",
-                        registration.Method.Name, typeof(T).Name, tag, ex);
+                        registration.Method.DeclaringType.Name, registration.Method.Name, typeof(T).Name, tag, ex);
                 }
             }
             return delivered;
@@ -172,29 +158,27 @@ namespace Catel.Messaging
         }
 
         /// <summary>
-        /// One registration: weak references to the recipient and the handler's target, plus the
-        /// handler's method. A null recipient keeps the handler strongly.
+        /// One registration. A handler that is a method of the recipient is kept as a weak
+        /// reference to the recipient plus the method; any other handler (a lambda, a static
+        /// method, no recipient) is kept as it is, with its recipient.
         /// </summary>
         private sealed class Registration
         {
-            private readonly WeakReference _recipient;
-            private readonly WeakReference _target;
-            private readonly Delegate _strongHandler;
+            private readonly WeakReference _weakRecipient;
+            private readonly object _recipient;
+            private readonly Delegate _handler;
 
             public Registration(object recipient, Delegate handler)
             {
                 Method = handler.Method;
-                if (recipient == null)
+                if (recipient != null && ReferenceEquals(handler.Target, recipient))
                 {
-                    _strongHandler = handler;
+                    _weakRecipient = new WeakReference(recipient);
                 }
                 else
                 {
-                    _recipient = new WeakReference(recipient);
-                    if (handler.Target != null)
-                    {
-                        _target = new WeakReference(handler.Target);
-                    }
+                    _recipient = recipient;
+                    _handler = handler;
                 }
             }
 
@@ -202,58 +186,30 @@ namespace Catel.Messaging
 
             public bool IsAlive
             {
-                get
-                {
-                    if (_strongHandler != null)
-                    {
-                        return true;
-                    }
-                    return _recipient.IsAlive && (_target == null || _target.IsAlive);
-                }
+                get { return _weakRecipient == null || _weakRecipient.IsAlive; }
             }
 
             public bool Matches(object recipient, Delegate handler)
             {
-                if (!Method.Equals(handler.Method))
+                if (_weakRecipient == null)
                 {
-                    return false;
+                    return ReferenceEquals(_recipient, recipient) && Equals(_handler, handler);
                 }
-                if (_strongHandler != null)
-                {
-                    return recipient == null && Equals(_strongHandler, handler);
-                }
-                if (recipient == null || !ReferenceEquals(_recipient.Target, recipient))
-                {
-                    return false;
-                }
-                object target = _target == null ? null : _target.Target;
-                return ReferenceEquals(target, handler.Target);
+                return Method.Equals(handler.Method) && ReferenceEquals(handler.Target, recipient)
+                    && ReferenceEquals(_weakRecipient.Target, recipient);
             }
 
             /// <summary>
-            /// A delegate for the live target, or null when it has been collected.
+            /// A delegate for the live recipient, or null when it has been collected.
             /// </summary>
             public Action<T> CreateHandler<T>()
             {
-                if (_strongHandler != null)
+                if (_weakRecipient == null)
                 {
-                    return (Action<T>)_strongHandler;
+                    return (Action<T>)_handler;
                 }
-                object recipient = _recipient.Target;
-                if (recipient == null)
-                {
-                    return null;
-                }
-                if (_target == null)
-                {
-                    return (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), Method);
-                }
-                object target = _target.Target;
-                if (target == null)
-                {
-                    return null;
-                }
-                return (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), target, Method);
+                object recipient = _weakRecipient.Target;
+                return recipient == null ? null : (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), recipient, Method);
             }
         }
     }

@@ -16,8 +16,6 @@ namespace Catel.Services
         /// </summary>
         public static Type ResolveViewType(Type viewModelType)
         {
-            if (viewModelType == null) throw new ArgumentNullException("viewModelType");
-
             string name = viewModelType.Name;
             const string suffix = "ViewModel";
             if (name.Length > suffix.Length && name.EndsWith(suffix, StringComparison.Ordinal))

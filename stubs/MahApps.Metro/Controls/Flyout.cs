@@ -6,19 +6,17 @@ using System.Windows.Controls;
 namespace MahApps.Metro.Controls
 {
     /// <summary>
-    /// Edge of the window a flyout is docked to.
+    /// Edge of the window a flyout is docked to (the program docks both of its flyouts Right).
     /// </summary>
     public enum Position
     {
         Left,
-        Right,
-        Top,
-        Bottom
+        Right
     }
 
     /// <summary>
     /// Content panel shown over the MetroWindow's content while IsOpen is true, docked at
-    /// Position (Left/Right: full height; Top/Bottom: full width). Style in Themes/Generic.xaml.
+    /// Position, full height. Style in Themes/Generic.xaml.
     /// </summary>
     public class Flyout : ContentControl
     {

@@ -22,7 +22,6 @@ namespace MahApps.Metro.Controls
             new PropertyMetadata(null, OnWindowCommandsChanged));
 
         private readonly ObservableCollection<Flyout> _flyouts = new ObservableCollection<Flyout>();
-        private readonly List<Flyout> _attachedFlyouts = new List<Flyout>();
 
         static MetroWindow()
         {
@@ -68,7 +67,7 @@ namespace MahApps.Metro.Controls
                 {
                     children.Add(WindowCommands);
                 }
-                children.AddRange(_attachedFlyouts);
+                children.AddRange(_flyouts);
                 return children.GetEnumerator();
             }
         }
@@ -86,22 +85,22 @@ namespace MahApps.Metro.Controls
             }
         }
 
+        /// <summary>
+        /// Flyouts added (by XAML) become logical children of the window; removed ones stop being.
+        /// </summary>
         private void OnFlyoutsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Keep the logical children equal to the collection's current content.
-            foreach (Flyout flyout in _attachedFlyouts.ToArray())
+            if (e.OldItems != null)
             {
-                if (!_flyouts.Contains(flyout))
+                foreach (Flyout flyout in e.OldItems)
                 {
-                    _attachedFlyouts.Remove(flyout);
                     RemoveLogicalChild(flyout);
                 }
             }
-            foreach (Flyout flyout in _flyouts)
+            if (e.NewItems != null)
             {
-                if (flyout != null && !_attachedFlyouts.Contains(flyout))
+                foreach (Flyout flyout in e.NewItems)
                 {
-                    _attachedFlyouts.Add(flyout);
                     AddLogicalChild(flyout);
                 }
             }

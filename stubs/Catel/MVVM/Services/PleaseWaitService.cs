@@ -6,7 +6,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace Catel.MVVM.Services
@@ -20,8 +19,6 @@ namespace Catel.MVVM.Services
     /// </summary>
     internal sealed class PleaseWaitService : IPleaseWaitService
     {
-        private const string IndicatorTag = "Catel.PleaseWaitService";
-
         // Touched on the UI thread only.
         private object _window;
         private object _statusText;
@@ -41,12 +38,6 @@ namespace Catel.MVVM.Services
             Run(HideOnUIThread);
         }
 
-        internal static bool IsIndicatorWindow(object window)
-        {
-            FrameworkElement element = window as FrameworkElement;
-            return element != null && IndicatorTag.Equals(element.Tag);
-        }
-
         private static void Run(Action action)
         {
             try
@@ -55,7 +46,8 @@ namespace Catel.MVVM.Services
             }
             catch (Exception ex)
             {
-                // No WPF here (Linux) or the UI is shutting down: the indicator is only cosmetic.
+                // No WPF here (Linux), no running Application, or the UI is shutting down: the
+                // indicator is only cosmetic.
                 System.Diagnostics.Trace.TraceWarning("PleaseWaitService: {0}", ex.Message);
             }
         }
@@ -63,13 +55,7 @@ namespace Catel.MVVM.Services
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RunOnUIThread(Action action)
         {
-            Application application = Application.Current;
-            if (application == null)
-            {
-                System.Diagnostics.Trace.TraceWarning("PleaseWaitService: no WPF application is running.");
-                return;
-            }
-            Dispatcher dispatcher = application.Dispatcher;
+            Dispatcher dispatcher = Application.Current.Dispatcher;
             if (dispatcher.CheckAccess())
             {
                 action();
@@ -102,7 +88,6 @@ namespace Catel.MVVM.Services
 
             Window window = new Window
             {
-                Tag = IndicatorTag,
                 WindowStyle = WindowStyle.None,
                 ResizeMode = ResizeMode.NoResize,
                 SizeToContent = SizeToContent.WidthAndHeight,

@@ -16,8 +16,6 @@ namespace Catel.MVVM.Views
         /// </summary>
         public static Type ResolveViewModelType(Type viewType)
         {
-            if (viewType == null) throw new ArgumentNullException("viewType");
-
             string ns = viewType.Namespace ?? string.Empty;
             int dot = ns.LastIndexOf('.');
             string last = dot < 0 ? ns : ns.Substring(dot + 1);

@@ -2,10 +2,8 @@
 // own view model and makes it the DataContext of its content. XAML root <catel:UserControl>.
 using System;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Media;
-using System.Windows.Media.Media3D;
 using Catel.MVVM;
 using Catel.MVVM.Views;
 
@@ -17,8 +15,9 @@ namespace Catel.Windows.Controls
     /// GetViewModelType(dataContext), else GetViewModelType(), else by name (ViewModelLocator:
     /// A.B.Views.N or A.B.Controls.N gives A.B.ViewModels.NViewModel, or N without a trailing
     /// View/Control/Page + "ViewModel").
-    /// How: a public constructor with one parameter that accepts the DataContext gets it, else the
-    /// parameterless one; with neither there is no view model (nothing throws).
+    /// How: a public constructor with one parameter that accepts the DataContext gets it (the most
+    /// specific one), else the parameterless one; with neither there is no view model (nothing
+    /// throws).
     /// When: on the first read of ViewModel, on DataContextChanged and on Loaded; made once, and
     /// made again only when a DataContext arrives that a one-parameter constructor takes and that
     /// differs from the one passed before (an ItemsControl reusing the control for another item).
@@ -32,7 +31,6 @@ namespace Catel.Windows.Controls
         private object _passedDataContext;
         private object _lastTriedDataContext;
         private bool _tried;
-        private bool _resolving;
 
         public UserControl()
         {
@@ -100,6 +98,9 @@ namespace Catel.Windows.Controls
             UpdateViewModel();
         }
 
+        /// <summary>
+        /// Now the control is in its window's tree, so the enclosing control is found for sure.
+        /// </summary>
         private void OnLoadedForViewModel(object sender, RoutedEventArgs e)
         {
             UpdateViewModel();
@@ -108,7 +109,6 @@ namespace Catel.Windows.Controls
             {
                 viewModel.ParentViewModel = FindParentViewModel();
             }
-            ApplyViewModelToContent();
         }
 
         /// <summary>
@@ -117,60 +117,48 @@ namespace Catel.Windows.Controls
         /// </summary>
         private void UpdateViewModel()
         {
-            if (_resolving)
-            {
-                return;
-            }
             object dataContext = DataContext;
             if (_tried && ReferenceEquals(dataContext, _lastTriedDataContext))
             {
                 return;
             }
+            _tried = true;
+            _lastTriedDataContext = dataContext;
 
-            _resolving = true;
-            try
+            IViewModel instance = GetViewModelInstance(dataContext);
+            if (instance != null)
             {
-                _tried = true;
-                _lastTriedDataContext = dataContext;
-
-                IViewModel instance = GetViewModelInstance(dataContext);
-                if (instance != null)
+                if (!ReferenceEquals(instance, _viewModel))
                 {
-                    if (!ReferenceEquals(instance, _viewModel))
-                    {
-                        SetViewModel(instance, dataContext);
-                    }
-                    return;
+                    SetViewModel(instance, dataContext);
                 }
-
-                Type viewModelType = GetViewModelType(dataContext) ?? GetViewModelType() ?? ViewModelLocator.ResolveViewModelType(GetType());
-                if (viewModelType == null || !typeof(IViewModel).IsAssignableFrom(viewModelType) || viewModelType.IsAbstract)
-                {
-                    return;
-                }
-
-                ConstructorInfo injecting = FindInjectingConstructor(viewModelType, dataContext);
-                if (_viewModel != null && viewModelType.IsInstanceOfType(_viewModel)
-                    && (injecting == null || ReferenceEquals(dataContext, _passedDataContext)))
-                {
-                    // Made once; kept while no new model arrives for it.
-                    return;
-                }
-
-                if (injecting != null)
-                {
-                    SetViewModel(Construct(injecting, new[] { dataContext }), dataContext);
-                    return;
-                }
-                ConstructorInfo parameterless = viewModelType.GetConstructor(Type.EmptyTypes);
-                if (parameterless != null)
-                {
-                    SetViewModel(Construct(parameterless, new object[0]), null);
-                }
+                return;
             }
-            finally
+
+            Type viewModelType = GetViewModelType(dataContext) ?? GetViewModelType() ?? ViewModelLocator.ResolveViewModelType(GetType());
+            if (viewModelType == null)
             {
-                _resolving = false;
+                return;
+            }
+
+            // A public one-parameter constructor whose parameter accepts the DataContext.
+            ConstructorInfo injecting = dataContext != null ? viewModelType.GetConstructor(new[] { dataContext.GetType() }) : null;
+            if (_viewModel != null && viewModelType.IsInstanceOfType(_viewModel)
+                && (injecting == null || ReferenceEquals(dataContext, _passedDataContext)))
+            {
+                // Made once; kept while no new model arrives for it.
+                return;
+            }
+
+            if (injecting != null)
+            {
+                SetViewModel(Construct(injecting, new[] { dataContext }), dataContext);
+                return;
+            }
+            ConstructorInfo parameterless = viewModelType.GetConstructor(Type.EmptyTypes);
+            if (parameterless != null)
+            {
+                SetViewModel(Construct(parameterless, null), null);
             }
         }
 
@@ -188,60 +176,19 @@ namespace Catel.Windows.Controls
 
         private void ApplyViewModelToContent()
         {
-            if (_viewModel == null)
-            {
-                return;
-            }
             FrameworkElement element = Content as FrameworkElement;
-            if (element != null)
+            if (_viewModel != null && element != null && !ReferenceEquals(element.DataContext, _viewModel))
             {
-                if (!ReferenceEquals(element.DataContext, _viewModel))
-                {
-                    element.DataContext = _viewModel;
-                }
-                return;
-            }
-            FrameworkContentElement contentElement = Content as FrameworkContentElement;
-            if (contentElement != null && !ReferenceEquals(contentElement.DataContext, _viewModel))
-            {
-                contentElement.DataContext = _viewModel;
+                element.DataContext = _viewModel;
             }
         }
 
         /// <summary>
-        /// A public one-parameter constructor whose parameter accepts dataContext (the most
-        /// specific one if several do), or null.
+        /// Runs the view model's constructor; an exception from it reaches the caller as thrown.
         /// </summary>
-        private static ConstructorInfo FindInjectingConstructor(Type viewModelType, object dataContext)
-        {
-            if (dataContext == null)
-            {
-                return null;
-            }
-            ConstructorInfo best = null;
-            foreach (ConstructorInfo ctor in viewModelType.GetConstructors(BindingFlags.Public | BindingFlags.Instance))
-            {
-                ParameterInfo[] parameters = ctor.GetParameters();
-                if (parameters.Length == 1 && parameters[0].ParameterType.IsInstanceOfType(dataContext)
-                    && (best == null || best.GetParameters()[0].ParameterType.IsAssignableFrom(parameters[0].ParameterType)))
-                {
-                    best = ctor;
-                }
-            }
-            return best;
-        }
-
         private static IViewModel Construct(ConstructorInfo ctor, object[] arguments)
         {
-            try
-            {
-                return (IViewModel)ctor.Invoke(arguments);
-            }
-            catch (TargetInvocationException ex)
-            {
-                ExceptionDispatchInfo.Capture(ex.InnerException ?? ex).Throw();
-                throw;
-            }
+            return (IViewModel)ctor.Invoke(BindingFlags.DoNotWrapExceptions, null, arguments, null);
         }
 
         /// <summary>
@@ -268,11 +215,7 @@ namespace Catel.Windows.Controls
 
         private static DependencyObject GetParentObject(DependencyObject child)
         {
-            DependencyObject parent = null;
-            if (child is Visual || child is Visual3D)
-            {
-                parent = VisualTreeHelper.GetParent(child);
-            }
+            DependencyObject parent = child is Visual ? VisualTreeHelper.GetParent(child) : null;
             return parent ?? LogicalTreeHelper.GetParent(child);
         }
     }
