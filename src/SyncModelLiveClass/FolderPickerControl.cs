@@ -38,14 +38,15 @@ namespace RalleVan.SyncModelLiveClass
 
         /// <summary>
         /// Path of the selected node: native path when local, long path ("//?/C:/...") when remote.
-        /// Null when nothing is selected.
+        /// Null when nothing is selected, or only the top node of an "Other" root, whose path is "".
         /// </summary>
         public string SelectedPath
         {
             get
             {
                 TreeViewItem item = tree.SelectedItem as TreeViewItem;
-                return item != null ? item.Tag as string : null;
+                string path = item != null ? item.Tag as string : null;
+                return path != "" ? path : null;
             }
         }
 

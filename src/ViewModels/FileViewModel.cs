@@ -11,9 +11,10 @@ namespace RalleVan.ViewModels
 {
     /// <summary>
     /// File view model: one file row of the sync page. Values written here go straight through to
-    /// the FileModel. It follows the per-file progress messages "S"+LongFilePath (sending) and
-    /// "R"+LongFilePath (receiving), whose payload is the bytes of that file done so far, and
-    /// passes the growth on as "FileProgress". May be built on a worker thread.
+    /// the FileModel. While its row is shown (from Initialize to Close) it follows the per-file
+    /// progress messages "S"+LongFilePath (sending) and "R"+LongFilePath (receiving), whose payload
+    /// is the bytes of that file done so far, and passes the growth on as "FileProgress". May be
+    /// built on a worker thread.
     /// </summary>
     public class FileViewModel : ViewModelBase
     {
@@ -26,8 +27,6 @@ namespace RalleVan.ViewModels
         public FileViewModel(FileModel file)
             : base(true, false, false)
         {
-            // LongFilePath may come from the model or be set later; either way it passes here.
-            PropertyChanged += OnOwnPropertyChanged;
             FileModel = file;
         }
 
@@ -203,9 +202,31 @@ namespace RalleVan.ViewModels
         /// </summary>
         private void OnOwnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != "LongFilePath")
-                return;
-            string path = LongFilePath;
+            if (e.PropertyName == "LongFilePath")
+                RegisterProgress(LongFilePath);
+        }
+
+        /// <summary>
+        /// The row is shown on page 3: it follows its file's progress messages, also for a
+        /// LongFilePath set later.
+        /// </summary>
+        protected override void Initialize()
+        {
+            PropertyChanged += OnOwnPropertyChanged;
+            RegisterProgress(LongFilePath);
+        }
+
+        /// <summary>
+        /// The row is gone from page 3: it stops answering its file's progress messages.
+        /// </summary>
+        protected override void Close()
+        {
+            PropertyChanged -= OnOwnPropertyChanged;
+            RegisterProgress(null);
+        }
+
+        private void RegisterProgress(string path)
+        {
             if (path == registeredPath)
                 return;
             IMessageMediator messageMediator = this.GetService<IMessageMediator>();

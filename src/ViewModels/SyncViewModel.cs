@@ -907,10 +907,12 @@ namespace RalleVan.ViewModels
             }
             FromFiles.Clear();
             OverallCurrentProgress = 0;
-            // The totals and conflicts of this preview and sync must not carry into the next.
+            // The totals, time and conflicts of this preview and sync must not carry into the next.
             TotalFileSize = 0;
             TransferredSoFar = 0;
+            transferTime = TimeSpan.Zero;
             cdvm.ConflictModel.ConflictPairs.Clear();
+            cdvm.ConflictModel.AllPair.Direction = ConflictPairModel.Directions.Newest;
         }
 
 

@@ -93,10 +93,8 @@ namespace ElretraUltrasyncLib
     /// <summary>Defaults from RequestConflictResolutions and the job's advanced options.</summary>
     internal sealed class Options
     {
-        public Resolution Preset = Resolution.Last;
         public bool CreateMissing = true;
         public bool DeleteMissing = true;
-        public bool NoConflictList;
         public bool ReofferSkipped;
 
         /// <summary>Reads the record with index 0 of "index,code,createMissing,deleteMissing;".</summary>
@@ -105,10 +103,9 @@ namespace ElretraUltrasyncLib
             foreach (string record in (records ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] f = record.Split(',');
-                int index, code;
-                if (f.Length >= 4 && int.TryParse(f[0].Trim(), out index) && index == 0 && int.TryParse(f[1].Trim(), out code))
+                int index;
+                if (f.Length >= 4 && int.TryParse(f[0].Trim(), out index) && index == 0)
                 {
-                    Preset = code >= 0 && code < (int)Resolution.Last ? (Resolution)code : Resolution.Last;
                     CreateMissing = f[2].Trim() != "0";
                     DeleteMissing = f[3].Trim() != "0";
                 }
@@ -484,25 +481,6 @@ namespace ElretraUltrasyncLib
             {
                 return;     // skipped before and unchanged since
             }
-            if (o.NoConflictList)
-            {
-                // Resolved without asking: the preset, else the newest; only in the pair's direction.
-                Resolution how = o.Preset == Resolution.Last ? Resolution.CopyNewest : o.Preset;
-                bool toRemote = how == Resolution.CopyFromLocal || (how == Resolution.CopyNewest && l.Time > r.Time);
-                if (how == Resolution.Skip)
-                {
-                    return;
-                }
-                if (toRemote && p.Put)
-                {
-                    acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, R = r });
-                }
-                else if (!toRemote && p.Get)
-                {
-                    acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, L = l, R = r });
-                }
-                return;
-            }
             acts.Add(new Act { Op = Op.Conflict, Pair = p, Rel = rel, L = l, R = r, Conflict = plan.ConflictCount++, ConflictType = type });
         }
 
@@ -824,17 +802,13 @@ namespace ElretraUltrasyncLib
             index++;
         }
 
-        /// <summary>Applies the user's choice (else the preset from RequestConflictResolutions, else leaves the files).</summary>
+        /// <summary>Applies the user's choice (without one, leaves the files).</summary>
         private void Resolve(Act a)
         {
             ConflictResolution choice;
             if (!plan.Choices.TryGetValue(a.Conflict, out choice))
             {
-                if (plan.Options.Preset == Resolution.Last)
-                {
-                    return;
-                }
-                choice = (ConflictResolution)(int)plan.Options.Preset;
+                return;
             }
             if (choice == ConflictResolution.eConflictAlwaysSkip)
             {

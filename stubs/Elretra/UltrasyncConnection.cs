@@ -396,7 +396,6 @@ namespace ElretraUltrasyncLib
                     options.Parse(records);
                 }
                 SyncAdvanced advanced = job.advancedAttributes;
-                options.NoConflictList = (advanced & SyncAdvanced.eSyncDisableConflictNotification) != 0;
                 options.ReofferSkipped = (advanced & SyncAdvanced.eSyncPreviousSkipped) != 0;
                 Plan p = SyncEngine.Prepare(job, options);
                 file = Store.NewWorkFile("preview");

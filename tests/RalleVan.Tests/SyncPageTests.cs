@@ -29,6 +29,7 @@ namespace RalleVan.Tests
             FileViewModel vm = new FileViewModel(file);
             vm.FileSize = 1000;
             vm.LongFilePath = "//?/C:/Sync/a.jpg";
+            vm.InitializeViewModel(); // the row's control is loaded
             IMessageMediator mediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
             mediator.Register<ulong>(this, OnFileProgress, "FileProgress");
 
@@ -36,6 +37,9 @@ namespace RalleVan.Tests
             Assert.Equal(40, file.CurrentProgress);
             mediator.SendMessage<ulong>(1000, "S//?/C:/Sync/a.jpg");
             mediator.SendMessage<ulong>(1000, "S//?/C:/Sync/other.jpg");
+            // A row gone from the page (its control unloaded) no longer answers.
+            vm.CloseViewModel();
+            mediator.SendMessage<ulong>(1500, "R//?/C:/Sync/a.jpg");
 
             mediator.Unregister<ulong>(this, OnFileProgress, "FileProgress");
             Assert.Equal(new ulong[] { 400, 600 }, deltas);

@@ -29,6 +29,8 @@ namespace Catel.MVVM
         private readonly object _mappingSync = new object();
         private readonly Dictionary<ModelSlot, Subscription> _subscriptions = new Dictionary<ModelSlot, Subscription>();
         private volatile IViewModel _parentViewModel;
+        private bool _initialized;
+        private bool _closed;
 
         /// <summary>
         /// The program passes (true, false, false), described in its comments as "no constructor
@@ -56,6 +58,46 @@ namespace Catel.MVVM
         {
             get { return _parentViewModel; }
             internal set { _parentViewModel = value; }
+        }
+
+        /// <summary>
+        /// Initializes the view model once, when its view is loaded (UserControl calls this on Loaded).
+        /// </summary>
+        public void InitializeViewModel()
+        {
+            if (_initialized)
+            {
+                return;
+            }
+            _initialized = true;
+            Initialize();
+        }
+
+        /// <summary>
+        /// Runs once when the view of the view model is loaded.
+        /// </summary>
+        protected virtual void Initialize()
+        {
+        }
+
+        /// <summary>
+        /// Closes the view model once, when its view is gone (UserControl calls this on Unloaded).
+        /// </summary>
+        public void CloseViewModel()
+        {
+            if (_closed)
+            {
+                return;
+            }
+            _closed = true;
+            Close();
+        }
+
+        /// <summary>
+        /// Runs once when the view model is closed; a subclass lets go of what it holds here.
+        /// </summary>
+        protected virtual void Close()
+        {
         }
 
         /// <summary>

@@ -17,12 +17,8 @@ namespace Catel.Messaging
     /// </summary>
     public class MessageMediator : IMessageMediator
     {
-        private const int PruneInterval = 256;
-
         private readonly object _sync = new object();
         private readonly Dictionary<Key, List<Registration>> _registrations = new Dictionary<Key, List<Registration>>();
-
-        private int _registerCount;
 
         public bool Register<T>(object recipient, Action<T> handler, object tag = null)
         {
@@ -39,11 +35,6 @@ namespace Catel.Messaging
                 }
                 list.RemoveAll(r => !r.IsAlive);
                 list.Add(registration);
-
-                if (++_registerCount % PruneInterval == 0)
-                {
-                    PruneDeadRegistrations();
-                }
             }
             return true;
         }
@@ -107,23 +98,6 @@ namespace Catel.Messaging
                 }
             }
             return delivered;
-        }
-
-        private void PruneDeadRegistrations()
-        {
-            List<Key> emptyKeys = new List<Key>();
-            foreach (KeyValuePair<Key, List<Registration>> pair in _registrations)
-            {
-                pair.Value.RemoveAll(r => !r.IsAlive);
-                if (pair.Value.Count == 0)
-                {
-                    emptyKeys.Add(pair.Key);
-                }
-            }
-            foreach (Key key in emptyKeys)
-            {
-                _registrations.Remove(key);
-            }
         }
 
         /// <summary>

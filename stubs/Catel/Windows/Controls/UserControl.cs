@@ -21,6 +21,8 @@ namespace Catel.Windows.Controls
     /// When: on the first read of ViewModel, on DataContextChanged and on Loaded; made once, and
     /// made again only when a DataContext arrives that a one-parameter constructor takes and that
     /// differs from the one passed before (an ItemsControl reusing the control for another item).
+    /// The view model is initialized when the control is loaded, and closed when it is replaced or
+    /// the control is unloaded; a control loaded again makes a new one.
     /// The view model becomes the DataContext of Content; this control's own DataContext stays
     /// what its parent gave it (the model). ParentViewModel of the view model is the ViewModel of
     /// the nearest enclosing Catel UserControl.
@@ -36,6 +38,7 @@ namespace Catel.Windows.Controls
         {
             DataContextChanged += OnDataContextChangedForViewModel;
             Loaded += OnLoadedForViewModel;
+            Unloaded += OnUnloadedForViewModel;
         }
 
         /// <summary>
@@ -108,7 +111,25 @@ namespace Catel.Windows.Controls
             if (viewModel != null)
             {
                 viewModel.ParentViewModel = FindParentViewModel();
+                viewModel.InitializeViewModel();
             }
+        }
+
+        /// <summary>
+        /// The control left the tree: its view model is closed, and a new one is made if the
+        /// control is loaded again.
+        /// </summary>
+        private void OnUnloadedForViewModel(object sender, RoutedEventArgs e)
+        {
+            ViewModelBase viewModel = _viewModel as ViewModelBase;
+            if (viewModel != null)
+            {
+                viewModel.CloseViewModel();
+            }
+            _viewModel = null;
+            _passedDataContext = null;
+            _lastTriedDataContext = null;
+            _tried = false;
         }
 
         /// <summary>
@@ -164,12 +185,21 @@ namespace Catel.Windows.Controls
 
         private void SetViewModel(IViewModel viewModel, object passedDataContext)
         {
+            ViewModelBase oldViewModel = _viewModel as ViewModelBase;
+            if (oldViewModel != null && !ReferenceEquals(oldViewModel, viewModel))
+            {
+                oldViewModel.CloseViewModel();
+            }
             _viewModel = viewModel;
             _passedDataContext = passedDataContext;
             ViewModelBase viewModelBase = viewModel as ViewModelBase;
             if (viewModelBase != null)
             {
                 viewModelBase.ParentViewModel = FindParentViewModel();
+                if (IsLoaded)
+                {
+                    viewModelBase.InitializeViewModel();
+                }
             }
             ApplyViewModelToContent();
         }
