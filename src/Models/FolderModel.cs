@@ -342,7 +342,7 @@ namespace RalleVan.Models
 
                 if (FolderName == null) FolderName = "?";
                 // Progress messages arriving during the listing overwrite the counts as they come
-                // in.
+                // in, until the listing ends.
                 SetupMessages();
 
                 NumberOfFiles = 0;
@@ -405,6 +405,12 @@ namespace RalleVan.Models
                 TraceTool.TTrace.Error.Send(String.Format("Unexpected exception listing: {0}, {1}", FolderName, e.Message));
             }
 
+            // The listing is over, so the progress of a later listing is not this folder's.
+            var mediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
+            mediator.Unregister<int>(this, OnFileProgress, "RemoteFiles");
+            mediator.Unregister<int>(this, OnFolderProgress, "RemoteFolders");
+            mediator.Unregister<UInt64>(this, OnSizeProgress, "RemoteSize");
+
             bDoProgress = false;
             ShowGraphic = Visibility.Visible;
         }
@@ -429,14 +435,17 @@ namespace RalleVan.Models
             {
                 TraceTool.TTrace.Error.Send(String.Format("Directory {0}  \n could not be accessed!!!!", dir.FullName));
                 // Undoes the subfolder increment made by the caller for a directory whose files
-                // cannot be listed.
-                NumberOfSubfolders = NumberOfSubfolders - 1;
+                // cannot be listed; the top-level call (count still 0) made none.
+                if (NumberOfSubfolders > 0)
+                {
+                    NumberOfSubfolders = NumberOfSubfolders - 1;
+                }
                 // If we cant access the directory, we just return.
                 return;
             }
 
             // Runs outside the try, so an exception while listing subdirectories goes to the
-            // caller.
+            // caller, which stops the count there.
             foreach (DirectoryInfo d in dir.GetDirectories())
             {
                 NumberOfSubfolders = NumberOfSubfolders + 1;
@@ -468,7 +477,7 @@ namespace RalleVan.Models
                 {
                     FullDirList(dir, "*");
                 }
-                catch (PathTooLongException e)
+                catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
                 }

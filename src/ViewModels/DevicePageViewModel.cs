@@ -146,16 +146,20 @@ namespace RalleVan.ViewModels
                 {
                     // Enumerating the query is where WMI errors surface; on failure the machine
                     // stays classified as desktop.
-                    foreach (ManagementObject o in searcher.Get())
+                    using (ManagementObjectCollection batteries = searcher.Get())
                     {
-                        portableMachine = 1;
+                        foreach (ManagementObject o in batteries)
+                        {
+                            portableMachine = 1;
+                            o.Dispose();
+                        }
                     }
                 }
                 catch (Exception ex)
                 {
                     TTrace.Debug.Send($"Exception reading battery into: {ex.Message}");
                 }
-
+                searcher.Dispose();
             }
             // Uses the same codes as the received user data: 0 desktop, 1 laptop, with the same
             // text keys and images as ProcessDevices.
@@ -198,6 +202,14 @@ namespace RalleVan.ViewModels
             _dispatcherTimer.Start();
         }
         ~DevicePageViewModel()
+        {
+            _dispatcherTimer.Stop();
+        }
+
+        /// <summary>
+        /// The page is gone: a running timer would keep this view model alive and refreshing.
+        /// </summary>
+        protected override void Close()
         {
             _dispatcherTimer.Stop();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using Catel.Data;
 using Catel.IoC;
@@ -154,15 +155,16 @@ namespace RalleVan.ViewModels
                         //get results
                         if (FolderPickerView.SelectedPath != null)
                         {
-                            // The match is a plain prefix test on the path string, so a sibling
-                            // such as "C:\Data2" also counts as inside a root of "C:\Data".
-                            if (FolderPickerView.SelectedPath.StartsWith(fpm.LeftFolderRoot.FolderRoot))
+                            // The root itself or a path below it after a separator, so a sibling
+                            // such as "C:\Data2" does not count as inside a root of "C:\Data".
+                            if (FolderPickerView.SelectedPath == fpm.LeftFolderRoot.FolderRoot || FolderPickerView.SelectedPath.StartsWith(fpm.LeftFolderRoot.FolderRoot.TrimEnd('\\', '/') + Path.DirectorySeparatorChar))
                             {
                                 // Picking the root itself shows the name in square brackets, for
-                                // example "[Data]", and leaves bIsRoot as it was.
+                                // example "[Data]", and marks the folder as the root again.
                                 if (FolderPickerView.SelectedPath == @fpm.LeftFolderRoot.FolderRoot)
                                 {
                                     fpm.LeftFolder.FolderName = "[" + PathHelper.GetFolderName(@FolderPickerView.SelectedPath) + "]";
+                                    fpm.LeftFolder.bIsRoot = true;
                                 }
                                 else
                                 {
@@ -232,11 +234,12 @@ namespace RalleVan.ViewModels
                             string sSelectedPath = FolderPickerView.SelectedPath.Replace(@"\",@"/");
                             // An empty right root skips the prefix test, because every string
                             // starts with the empty string.
-                            if(fpm.RightFolderRoot.FolderRoot != "" && FolderPickerView.SelectedPath.StartsWith(fpm.RightFolderRoot.FolderRoot))
+                            if(fpm.RightFolderRoot.FolderRoot != "" && (FolderPickerView.SelectedPath == fpm.RightFolderRoot.FolderRoot || FolderPickerView.SelectedPath.StartsWith(fpm.RightFolderRoot.FolderRoot.TrimEnd('/') + "/")))
                             {
                                 if (FolderPickerView.SelectedPath == @fpm.RightFolderRoot.FolderRoot)
                                     {
                                     fpm.RightFolder.FolderName = "[" + PathHelper.GetFolderName(sSelectedPath) + "]";
+                                    fpm.RightFolder.bIsRoot = true;
                                 }
                                 else
                                 {

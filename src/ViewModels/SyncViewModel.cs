@@ -123,11 +123,13 @@ namespace RalleVan.ViewModels
                     string PreviewFile = ultrasyncConnection.previewFile;
                     
                     //this should never happen but to protect against microsoft doing something unexpected I'm going to put protection here.
-                    if (PreviewFile != null)
+                    if (!string.IsNullOrEmpty(PreviewFile))
                     {
-                        // thumbDir is everything before the last '/', e.g. "x/y/preview.xml" gives
-                        // "x/y". Remote thumbnails are fetched into that folder.
-                        thumbDir = PreviewFile.Substring(0, PreviewFile.LastIndexOf("/"));
+                        // thumbDir is everything before the last '/' or '\', e.g. "x/y/preview.xml"
+                        // gives "x/y", and "." for a bare file name. Remote thumbnails are fetched
+                        // into that folder.
+                        int lastslash = PreviewFile.LastIndexOfAny(new char[] { '/', '\\' });
+                        thumbDir = lastslash < 0 ? "." : PreviewFile.Substring(0, lastslash);
                         TTrace.Debug.Send(String.Format("Preview file: {0}", PreviewFile));
                         XmlDocument doc = new XmlDocument();
                         doc.Load(PreviewFile);
@@ -242,14 +244,14 @@ namespace RalleVan.ViewModels
                                             CR = ConflictResolution.eConflictAlwaysCopyNewest;
                                             break;
                                     }
-                                    // Only Right counts the left file's size. Every other
-                                    // direction, Skip included, adds the right file's size.
+                                    // Right counts the left file's size and Left the right
+                                    // file's; a skipped file is not transferred and counts nothing.
                                     if (pair.Direction == ConflictPairModel.Directions.Right)
                                     {
                                         TotalFileSize += pair.LeftFile.FileSize;
                                         file1.LongFilePath = PathHelper.ToLongFilePath(pair.LeftFile.FilePath);
                                     }
-                                    else
+                                    else if (pair.Direction != ConflictPairModel.Directions.Skip)
                                     {
                                         TotalFileSize += pair.RightFile.FileSize;
                                         file2.LongFilePath = PathHelper.ToLongFilePath(pair.RightFile.FilePath);
@@ -301,11 +303,12 @@ namespace RalleVan.ViewModels
                 }
                 else
                 {
+                    // Nothing was prepared: no sync runs and no completion is reported.
                     TTrace.Debug.Send(string.Format("SyncJob initialization Failed"));
+                    return;
                 }
-                // This branch also runs when InitializeSync returned false, because bNoFiles is
-                // still true then. When the preview did produce entries, the worker ends with the
-                // lists filled and nothing synced, and the sync is left to OnStart.
+                // When the preview did produce entries, the worker ends with the lists filled and
+                // nothing synced, and the sync is left to OnStart.
                 if (bNoFiles)
                 {
                     IPleaseWaitService wait = GetService<IPleaseWaitService>();
