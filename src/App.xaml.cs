@@ -52,8 +52,8 @@ namespace RalleVan
             string[] arguments = Environment.GetCommandLineArgs();
             for (int i = 0; i < arguments.Length; i++)
             {
-                // Every argument is traced here, so a password or session value passed on the
-                // command line also reaches the trace output.
+                // Every argument that is not a switch's value is traced here; a value is taken
+                // with its switch below, so the password never reaches the trace output.
                 TTrace.Debug.Send(string.Format("Command Line:  Index: {0}", arguments[i]));
                 // A fault in one argument is logged and the loop carries on with the next one.
                 try
@@ -279,7 +279,7 @@ namespace RalleVan
                     }
                     catch (Exception exception)
                     {
-                        TTrace.Error.Send("Failed to validate the config file: {0}", exception.Message);
+                        TTrace.Error.Send(string.Format("Failed to validate the config file: {0}", exception.Message));
                     }
 
                     // A failed load or a missing Config element throws here, and the outer catch

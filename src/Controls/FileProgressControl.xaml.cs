@@ -24,7 +24,9 @@ namespace RalleVan.Controls
         /// </summary>
         private int currentProgress;
         private Boolean isTransferring;
-        private readonly BackgroundWorker bw;
+        // The state the last read of IsTransferring acted on.
+        private Boolean bTransferStarted;
+        private readonly BackgroundWorker bw = new BackgroundWorker { WorkerSupportsCancellation = true };
         private Uri operationImage;
         private Uri thumbnailImage;
         private bool bIsLocal;
@@ -216,19 +218,19 @@ namespace RalleVan.Controls
         {
             get
             {
-                bool bPrevState = isTransferring;
-                if (isTransferring == false && bPrevState)
+                bool bPrevState = bTransferStarted;
+                if (isTransferring == true && !bPrevState)
                 {
-                    isTransferring = true;
+                    bTransferStarted = true;
                     OnStartTransfer();
                 }
-                if ((isTransferring == true) && !bPrevState)
+                if ((isTransferring == false) && bPrevState)
                 {
-                    isTransferring = false;
+                    bTransferStarted = false;
                     OnCancelTransfer();
                 }
 
-                return bPrevState;
+                return isTransferring;
             }
             set
             {

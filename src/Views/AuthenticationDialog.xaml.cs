@@ -78,8 +78,8 @@ namespace RalleVan.Views
                     this.Left = 0;
                     // The 200 is the assumed dialog height, so it is centred vertically; for an
                     // 800 high owner, Top is 300.
-                    this.Top = (this.Owner.Height - 200) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 200) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {
@@ -96,6 +96,8 @@ namespace RalleVan.Views
 
         private void MetroWindow_Closed(object sender, EventArgs e)
         {
+            // A closed dialog no longer answers the completion message of a later one.
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "AuthenticationComplete");
         }
 
 		private void MetroWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -49,6 +49,15 @@ namespace RalleVan.Views
         /// <summary>
         /// Runs on every activation, so the dialog is repositioned each time it regains focus.
         /// </summary>
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "ConflictDialogComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (this.Owner != null)
@@ -58,8 +67,8 @@ namespace RalleVan.Views
                     this.Left = 0;
                     // Centres an assumed 400-unit height on the owner. For example, an owner 1000
                     // high gives Top = 300.
-                    this.Top = (this.Owner.Height - 400) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 400) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {

@@ -33,6 +33,15 @@ namespace RalleVan.Views
             }
         }
 
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "ErrorsListDialogComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (Owner != null)
@@ -40,8 +49,8 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.Height - (double)400) / 2;
-                    Width = Owner.Width;
+                    Top = (Owner.ActualHeight - (double)400) / 2;
+                    Width = Owner.ActualWidth;
                 }
                 else
                 {

@@ -46,7 +46,15 @@ namespace RalleVan.Views
                 // modal window closes it.
                 viewModel.SelectedPath = this.FolderPickerControl.SelectedPath;
             }
-            this.DialogResult = true;
+            // As with Cancel, a modeless picker is closed directly.
+            if (ComponentDispatcher.IsThreadModal)
+            {
+                this.DialogResult = true;
+            }
+            else
+            {
+                Close();
+            }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -82,8 +90,8 @@ namespace RalleVan.Views
                     this.Left = 0;
                     // Centres a band 200 high: an owner 800 high gives Top 300. This runs on every
                     // activation, so the window re-centres whenever it regains focus.
-                    this.Top = (this.Owner.Height - 200) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 200) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {

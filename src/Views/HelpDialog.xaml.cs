@@ -62,6 +62,15 @@ namespace RalleVan.Views
             return null;
         }
 
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<Int32>(this, OnComplete, "HelpComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (this.Owner != null)
@@ -70,8 +79,8 @@ namespace RalleVan.Views
                 {
                     this.Left = 0;
                     // Centres a band 400 high: an owner 900 high gives Top 250.
-                    this.Top = (this.Owner.Height - 400) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 400) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {

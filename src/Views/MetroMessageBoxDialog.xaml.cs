@@ -39,6 +39,15 @@ namespace RalleVan.Views
                 }
             }
         }
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "MessageComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (Owner != null)
@@ -46,8 +55,8 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.Height - (double)200) / 2;
-                    Width = Owner.Width;
+                    Top = (Owner.ActualHeight - (double)200) / 2;
+                    Width = Owner.ActualWidth;
                 }
                 else if(Owner.IsVisible)
                 {

@@ -32,6 +32,15 @@ namespace RalleVan.Views
             }
         }
 
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "ProgramSettingsComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (Owner != null)
@@ -39,8 +48,8 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.Height - (double)300) / 2;
-                    Width = Owner.Width;
+                    Top = (Owner.ActualHeight - (double)300) / 2;
+                    Width = Owner.ActualWidth;
                 }
                 else
                 {

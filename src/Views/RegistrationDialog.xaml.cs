@@ -43,6 +43,15 @@ namespace RalleVan.Views
             return;
         }
 
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<Int32>(this, OnComplete, "RegistrationComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (this.Owner != null)
@@ -51,8 +60,8 @@ namespace RalleVan.Views
                 {
                     this.Left = 0;
                     // Centres a band 300 high: an owner 800 high gives Top 250.
-                    this.Top = (this.Owner.Height - 300) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 300) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {

@@ -42,6 +42,15 @@ namespace RalleVan.Views
             return;
         }
 
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<Int32>(this, OnComplete, "SettingsComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (this.Owner != null)
@@ -50,8 +59,8 @@ namespace RalleVan.Views
                 {
                     this.Left = 0;
                     // Centres a band 200 high: an owner 600 high gives Top 200.
-                    this.Top = (this.Owner.Height - 200) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 200) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {

@@ -33,6 +33,15 @@ namespace RalleVan.Views
                 DialogResult = true;
             }
         }
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "SelectLanguagesComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if (Owner != null)
@@ -40,8 +49,8 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.Height - (double)200) / 2;
-                    Width = Owner.Width;
+                    Top = (Owner.ActualHeight - (double)200) / 2;
+                    Width = Owner.ActualWidth;
                 }
                 else
                 {

@@ -35,6 +35,15 @@ namespace RalleVan.Views
             }
         }
 
+        /// <summary>
+        /// A closed dialog no longer answers the completion message of a later one.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceLocator.Default.ResolveType<IMessageMediator>().Unregister<int>(this, OnComplete, "SyncDialogComplete");
+            base.OnClosed(e);
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             if(Owner != null)
@@ -42,10 +51,10 @@ namespace RalleVan.Views
                 if(this.Owner.WindowState == WindowState.Maximized)
                 {
                     this.Left = 00;
-                    // Centres a 200-unit-tall band on the owner, e.g. owner Height 800 gives Top
+                    // Centres a 200-unit-tall band on the owner, e.g. an owner 800 high gives Top
                     // 300.
-                    this.Top = (this.Owner.Height - 200) / 2;
-                    this.Width = this.Owner.Width;
+                    this.Top = (this.Owner.ActualHeight - 200) / 2;
+                    this.Width = this.Owner.ActualWidth;
                 }
                 else
                 {

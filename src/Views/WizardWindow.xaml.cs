@@ -762,14 +762,14 @@ namespace RalleVan.Views
                 IServiceLocator serviceLocator = ServiceLocator.Default;
                 IPleaseWaitService waiter = serviceLocator.ResolveType<IPleaseWaitService>();
                 waiter.Hide();
-                if (Page1.Visibility == Visibility.Visible)
+                // The page is read on the UI thread, as this report may come on a worker thread.
+                Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    if (Page1.Visibility == Visibility.Visible)
                     {
                         NextButton(true);
-                    }));
-
-                }
+                    }
+                }));
                 // After Start the connection is looked up again only to trace a warning if the
                 // library no longer holds it.
                 testcon.Start();
@@ -897,23 +897,21 @@ namespace RalleVan.Views
             }
             if (progress == ConnectProgress.Disconnected)
             {
-                // Incoming entries are detached from this window's callbacks before removal, so
-                // the dropped connection no longer calls back into the window.
-                if (id < 0)
+                // Incoming entries, and outgoing ones kept as incoming ("Waiting for Poll"), are
+                // detached from this window's callbacks before removal, so the dropped connection
+                // no longer calls back into the window.
+                lock (incomingConnectionLock)
                 {
-                    lock (incomingConnectionLock)
+                    if (incomingConnections.ContainsKey(id))
                     {
-                        if (incomingConnections.ContainsKey(id))
+                        IncomingConnection con = incomingConnections[id];
+                        if (con.Connection != null)
                         {
-                            IncomingConnection con = incomingConnections[id];
-                            if (con.Connection != null)
-                            {
-                                con.Connection.SetCallbacks(null);
-                                con.Connection = null;
-                            }
-                            incomingConnections.Remove(id);
-                            GC.Collect();
+                            con.Connection.SetCallbacks(null);
+                            con.Connection = null;
                         }
+                        incomingConnections.Remove(id);
+                        GC.Collect();
                     }
                 }
             }
