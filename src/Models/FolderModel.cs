@@ -202,12 +202,21 @@ namespace RalleVan.Models
         {
             IServiceLocator serviceLocator = ServiceLocator.Default;
             var mediator = serviceLocator.ResolveType<IMessageMediator>();
-            mediator.Unregister<int>(this, OnFileProgress, "RemoteFiles");
+            ReleaseMessages();
             mediator.Register<int>(this, OnFileProgress, "RemoteFiles");
-            mediator.Unregister<int>(this, OnFolderProgress, "RemoteFolders");
             mediator.Register<int>(this, OnFolderProgress, "RemoteFolders");
-            mediator.Unregister<UInt64>(this, OnSizeProgress, "RemoteSize");
             mediator.Register<UInt64>(this, OnSizeProgress, "RemoteSize");
+        }
+
+        /// <summary>
+        /// Stops following the listing progress messages.
+        /// </summary>
+        private void ReleaseMessages()
+        {
+            var mediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
+            mediator.Unregister<int>(this, OnFileProgress, "RemoteFiles");
+            mediator.Unregister<int>(this, OnFolderProgress, "RemoteFolders");
+            mediator.Unregister<UInt64>(this, OnSizeProgress, "RemoteSize");
         }
 
         /// <summary>
@@ -406,10 +415,7 @@ namespace RalleVan.Models
             }
 
             // The listing is over, so the progress of a later listing is not this folder's.
-            var mediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
-            mediator.Unregister<int>(this, OnFileProgress, "RemoteFiles");
-            mediator.Unregister<int>(this, OnFolderProgress, "RemoteFolders");
-            mediator.Unregister<UInt64>(this, OnSizeProgress, "RemoteSize");
+            ReleaseMessages();
 
             bDoProgress = false;
             ShowGraphic = Visibility.Visible;
