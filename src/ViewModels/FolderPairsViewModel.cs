@@ -459,7 +459,7 @@ namespace RalleVan.ViewModels
             }
             else
             {
-                TraceTool.TTrace.Error.Send(String.Format("Error getting folder root"));
+                TraceTool.TTrace.Error.Send("Error getting folder root");
             }
 
             // The first device top folder of the same type becomes the right side. This loop

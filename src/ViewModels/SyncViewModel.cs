@@ -304,7 +304,7 @@ namespace RalleVan.ViewModels
                 else
                 {
                     // Nothing was prepared: no sync runs and no completion is reported.
-                    TTrace.Debug.Send(string.Format("SyncJob initialization Failed"));
+                    TTrace.Debug.Send("SyncJob initialization Failed");
                     return;
                 }
                 // When the preview did produce entries, the worker ends with the lists filled and
@@ -1153,7 +1153,7 @@ namespace RalleVan.ViewModels
                     {
                         if (!jobObject.WriteSyncJob())
                         {
-                            TTrace.Debug.Send(string.Format("WriteSyncJob Failed"));
+                            TTrace.Debug.Send("WriteSyncJob Failed");
                         }
                     }
                 }
@@ -1183,7 +1183,7 @@ namespace RalleVan.ViewModels
             }
             else
             {
-                TTrace.Debug.Send(string.Format("No Sync Job"));
+                TTrace.Debug.Send("No Sync Job");
             }
 
             return true;

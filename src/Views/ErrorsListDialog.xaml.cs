@@ -49,13 +49,13 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.ActualHeight - (double)400) / 2;
+                    Top = (Owner.ActualHeight - 400) / 2;
                     Width = Owner.ActualWidth;
                 }
                 else
                 {
                     Left = Owner.Left + 1;
-                    Top = Owner.Top + ((Owner.Height - (double)400) / 2);
+                    Top = Owner.Top + ((Owner.Height - 400) / 2);
                     Width = Owner.Width - 2;                    
                 }
             }

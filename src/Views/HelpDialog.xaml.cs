@@ -33,7 +33,7 @@ namespace RalleVan.Views
         {
             // Lets queued dispatcher work run before the window closes.
             this.DoEvents();
-            if (this.DialogResult != null && (bool)this.DialogResult && this.DialogResult != null)
+            if (this.DialogResult == true)
             {
                 this.Close();
             }

@@ -48,13 +48,13 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.ActualHeight - (double)300) / 2;
+                    Top = (Owner.ActualHeight - 300) / 2;
                     Width = Owner.ActualWidth;
                 }
                 else
                 {
                     Left = Owner.Left + 1;
-                    Top = Owner.Top + ((Owner.Height - (double)300) / 2);
+                    Top = Owner.Top + ((Owner.Height - 300) / 2);
                     Width = Owner.Width - 2;                    
                 }
             }

@@ -30,7 +30,7 @@ namespace RalleVan.Views
         /// </summary>
         private void OnComplete(Int32 completeCode)
         {
-            if (this.DialogResult != null && (bool)this.DialogResult && this.DialogResult != null)
+            if (this.DialogResult == true)
             {
                 this.Close();
             }

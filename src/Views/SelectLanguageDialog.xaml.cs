@@ -49,13 +49,13 @@ namespace RalleVan.Views
                 if (Owner.WindowState == WindowState.Maximized)
                 {
                     Left = 0;
-                    Top = (Owner.ActualHeight - (double)200) / 2;
+                    Top = (Owner.ActualHeight - 200) / 2;
                     Width = Owner.ActualWidth;
                 }
                 else
                 {
                     Left = Owner.Left + 1;
-                    Top = Owner.Top + ((Owner.Height - (double)200) / 2);
+                    Top = Owner.Top + ((Owner.Height - 200) / 2);
                     Width = Owner.Width - 2;   
                 }
             }

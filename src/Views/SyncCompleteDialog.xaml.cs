@@ -25,7 +25,7 @@ namespace RalleVan.Views
         {
             // The first completion message sets DialogResult to true; a later message that finds
             // it already true calls Close instead.
-            if(DialogResult.GetValueOrDefault() && DialogResult != null)
+            if (DialogResult == true)
             {
                 Close();
             }
@@ -50,7 +50,7 @@ namespace RalleVan.Views
             {
                 if(this.Owner.WindowState == WindowState.Maximized)
                 {
-                    this.Left = 00;
+                    this.Left = 0;
                     // Centres a 200-unit-tall band on the owner, e.g. an owner 800 high gives Top
                     // 300.
                     this.Top = (this.Owner.ActualHeight - 200) / 2;

@@ -232,7 +232,7 @@ namespace RalleVan.Views
             if (App.Singleton.STCsessionguid != "")
             {
 
-                TTrace.Debug.Send(String.Format("In On Activated"));
+                TTrace.Debug.Send("In On Activated");
 
                 DevicePageViewModel vm1 = Page1.ViewModel as DevicePageViewModel;
                 if (vm1 != null)
@@ -243,7 +243,7 @@ namespace RalleVan.Views
                     if (Page1.Visibility == Visibility.Visible && App.Singleton.ConnectProgress == (ConnectProgress)(-1))
                     {
 
-                        TTrace.Debug.Send(String.Format("Auto Launching to Page 2"));
+                        TTrace.Debug.Send("Auto Launching to Page 2");
 
                         vm1.SelectedDevice2.DeviceName = App.Singleton.Username;
                         vm1.SelectedDevice2.DeviceType = LanguageDictionary.Current.Translate<string>("98", "Text");
@@ -1178,35 +1178,35 @@ namespace RalleVan.Views
                                     // becomes a Drive root.
                                     switch (csidl)
                                     {
-                                        case ("16389"):
+                                        case "16389":
                                             friendlyname = "Documents";
                                             rootfolder.FolderType = FolderModel.FolderTypes.Documents;
                                             App.Singleton.RemoteDocumentsRoot = path;
                                             folder += LanguageDictionary.Current.Translate<string>("13", "Text");
                                             break;
 
-                                        case ("16397"):
+                                        case "16397":
                                             friendlyname = "Music";
                                             rootfolder.FolderType = FolderModel.FolderTypes.Music;
                                             App.Singleton.RemoteMusicRoot = path;
                                             folder += LanguageDictionary.Current.Translate<string>("11", "Text");
                                             break;
 
-                                        case ("16423"):
+                                        case "16423":
                                             friendlyname = "Pictures";
                                             rootfolder.FolderType = FolderModel.FolderTypes.Pictures;
                                             App.Singleton.RemotePicturesRoot = path;
                                             folder += LanguageDictionary.Current.Translate<string>("10", "Text");
                                             break;
 
-                                        case ("16398"):
+                                        case "16398":
                                             friendlyname = "Videos";
                                             rootfolder.FolderType = FolderModel.FolderTypes.Video;
                                             App.Singleton.RemoteVideoRoot = path;
                                             folder += LanguageDictionary.Current.Translate<string>("12", "Text");
                                             break;
 
-                                        case ("16384"):
+                                        case "16384":
                                             friendlyname = "Desktop";
                                             rootfolder.FolderType = FolderModel.FolderTypes.Desktop;
                                             folder += LanguageDictionary.Current.Translate<string>("14", "Text");
@@ -1240,18 +1240,18 @@ namespace RalleVan.Views
                                     // TopFolders.
                                     switch (csidl)
                                     {
-                                        case ("16384"):
+                                        case "16384":
                                             break;
-                                        case ("16389"):
+                                        case "16389":
                                             vm2.Device2.DocumentsFolder = rootfolder;
                                             break;
-                                        case ("16397"):
+                                        case "16397":
                                             vm2.Device2.MusicFolder = rootfolder;
                                             break;
-                                        case ("16423"):
+                                        case "16423":
                                             vm2.Device2.PicturesFolder = rootfolder;
                                             break;
-                                        case ("16398"):
+                                        case "16398":
                                             vm2.Device2.VideoFolder = rootfolder;
                                             break;
                                         default:
@@ -1407,7 +1407,7 @@ namespace RalleVan.Views
                 // File events are recognised by numeric order: every UltrasyncProgress value at or
                 // above ReceivingFile counts as one, so reordering that enum changes which events
                 // reach the file-progress messages below.
-                if ((int)_event >= (int)UltrasyncProgress.ReceivingFile)
+                if (_event >= UltrasyncProgress.ReceivingFile)
                 {
 
                     if (vm3 != null && vm3.ToFiles != null)
