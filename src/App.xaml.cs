@@ -307,8 +307,8 @@ namespace RalleVan
                     try
                     {
                         // Load and parse the config file
-                        string xpath = doc.Element("Config").Element("Net").Attribute("SpokePort").Value;
-                        _cmPort = System.Convert.ToUInt16(xpath);
+                        string spokePort = doc.Element("Config").Element("Net").Attribute("SpokePort").Value;
+                        _cmPort = System.Convert.ToUInt16(spokePort);
                     }
                     catch (Exception e)
                     {

@@ -15,10 +15,10 @@ namespace RalleVan.Controls
         private string sizeInfo;
         private string secondFileName;
         private string filePath;
-        private bool bDoProgress1;
-        private bool bShowOperation1;
-        private bool bShowSecondFilename1;
-        private bool bShowSize1;
+        private bool doProgress;
+        private bool showOperation;
+        private bool showSecondFilename;
+        private bool showSize;
         /// <summary>
         /// Stored as given. No range is enforced here.
         /// </summary>
@@ -107,7 +107,7 @@ namespace RalleVan.Controls
         }
 
         /// <summary>
-        /// The public name keeps its leading b, and the backing field takes a trailing 1.
+        /// The public name keeps its leading b, which the backing field drops.
         /// PropertyChanged carries the public name, here bDoProgress, so XAML bindings must use
         /// that spelling.
         /// </summary>
@@ -115,11 +115,11 @@ namespace RalleVan.Controls
         {
             get
             {
-               return bDoProgress1;
+               return doProgress;
             }
             set
             {
-                bDoProgress1 = value;
+                doProgress = value;
                 this.NotifyPropertyChanged(() => bDoProgress);
             }
         }
@@ -128,11 +128,11 @@ namespace RalleVan.Controls
         {
             get
             {
-                return bShowOperation1;
+                return showOperation;
             }
             set
             {
-                bShowOperation1 = value;
+                showOperation = value;
                 this.NotifyPropertyChanged(() => bShowOperation);
             }
         }
@@ -141,11 +141,11 @@ namespace RalleVan.Controls
         {
             get
             {
-                return bShowSecondFilename1;
+                return showSecondFilename;
             }
             set
             {
-                bShowSecondFilename1 = value;
+                showSecondFilename = value;
                 this.NotifyPropertyChanged(() => bShowSecondFilename);
             }
         }
@@ -153,11 +153,11 @@ namespace RalleVan.Controls
         {
             get
             {
-                return bShowSize1;
+                return showSize;
             }
             set
             {
-                bShowSize1 = value;
+                showSize = value;
                 this.NotifyPropertyChanged(() => bShowSize);
             }
         }

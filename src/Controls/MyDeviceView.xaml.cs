@@ -41,7 +41,7 @@ namespace RalleVan.Controls
             MyDeviceModel md = this.DataContext as MyDeviceModel;
             DeviceModelBase dmb = md as DeviceModelBase;
 
-            bool foo = (null != dmb);
+            bool isDevice = (null != dmb);
 
         }
 

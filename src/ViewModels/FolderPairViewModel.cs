@@ -144,31 +144,31 @@ namespace RalleVan.ViewModels
                 {
                     // The picker is built before the null check on LeftFolderRoot, so it is handed
                     // the root even when that root is null; it is only shown when a root exists.
-                    FolderPickerViewModel FolderPickerView = new FolderPickerViewModel(fpm.LeftFolderRoot);
+                    FolderPickerViewModel folderPicker = new FolderPickerViewModel(fpm.LeftFolderRoot);
                     if (fpm.LeftFolderRoot != null)
                     {
                         // The picker opens at the current folder's root path, not at the pair's
                         // root path.
-                        FolderPickerView.InitialPath = @fpm.LeftFolder.FolderRoot;
+                        folderPicker.InitialPath = fpm.LeftFolder.FolderRoot;
                         var visualizerService = GetService<IUIVisualizerService>();
-                        visualizerService.ShowDialog(FolderPickerView);
+                        visualizerService.ShowDialog(folderPicker);
                         //get results
-                        if (FolderPickerView.SelectedPath != null)
+                        if (folderPicker.SelectedPath != null)
                         {
                             // The root itself or a path below it after a separator, so a sibling
                             // such as "C:\Data2" does not count as inside a root of "C:\Data".
-                            if (FolderPickerView.SelectedPath == fpm.LeftFolderRoot.FolderRoot || FolderPickerView.SelectedPath.StartsWith(fpm.LeftFolderRoot.FolderRoot.TrimEnd('\\', '/') + Path.DirectorySeparatorChar))
+                            if (folderPicker.SelectedPath == fpm.LeftFolderRoot.FolderRoot || folderPicker.SelectedPath.StartsWith(fpm.LeftFolderRoot.FolderRoot.TrimEnd('\\', '/') + Path.DirectorySeparatorChar))
                             {
                                 // Picking the root itself shows the name in square brackets, for
                                 // example "[Data]", and marks the folder as the root again.
-                                if (FolderPickerView.SelectedPath == @fpm.LeftFolderRoot.FolderRoot)
+                                if (folderPicker.SelectedPath == fpm.LeftFolderRoot.FolderRoot)
                                 {
-                                    fpm.LeftFolder.FolderName = "[" + PathHelper.GetFolderName(@FolderPickerView.SelectedPath) + "]";
+                                    fpm.LeftFolder.FolderName = "[" + PathHelper.GetFolderName(folderPicker.SelectedPath) + "]";
                                     fpm.LeftFolder.bIsRoot = true;
                                 }
                                 else
                                 {
-                                    fpm.LeftFolder.FolderName = PathHelper.GetFolderName(@FolderPickerView.SelectedPath);
+                                    fpm.LeftFolder.FolderName = PathHelper.GetFolderName(folderPicker.SelectedPath);
                                     fpm.LeftFolder.bIsRoot = false;
                                 }
 
@@ -179,13 +179,13 @@ namespace RalleVan.ViewModels
                                 // selected path becomes the remainder below.
                                 fpm.LeftFolderRoot.FolderRoot = "";
                                 fpm.LeftFolder.FolderRoot = "";
-                                fpm.LeftFolder.FolderName = PathHelper.GetFolderName(@FolderPickerView.SelectedPath);
+                                fpm.LeftFolder.FolderName = PathHelper.GetFolderName(folderPicker.SelectedPath);
                                 fpm.LeftFolder.bIsRoot = false;
                             }
 
                             // With root "C:\Data" and pick "C:\Data\Photos", the remainder is
                             // "\Photos"; with an empty root it is the full path.
-                            fpm.LeftFolder.FolderRemainder = @FolderPickerView.SelectedPath.Substring(@fpm.LeftFolderRoot.FolderRoot.Length);
+                            fpm.LeftFolder.FolderRemainder = folderPicker.SelectedPath.Substring(fpm.LeftFolderRoot.FolderRoot.Length);
 
                             // UpdateFolder runs only after name, root and remainder are all set.
                             fpm.LeftFolder.UpdateFolder();
@@ -218,25 +218,25 @@ namespace RalleVan.ViewModels
             {
                 if (fpm != null)
                 {
-                    FolderPickerViewModel FolderPickerView = new FolderPickerViewModel(fpm.RightFolderRoot);
+                    FolderPickerViewModel folderPicker = new FolderPickerViewModel(fpm.RightFolderRoot);
                     
                     if (fpm.RightFolderRoot != null)
                     {
-                        FolderPickerView.InitialPath = @fpm.RightFolder.FolderRoot;
+                        folderPicker.InitialPath = fpm.RightFolder.FolderRoot;
                         var visualizerService = GetService<IUIVisualizerService>();
-                        visualizerService.ShowDialog(FolderPickerView);
+                        visualizerService.ShowDialog(folderPicker);
                         //get results
-                        if (FolderPickerView.SelectedPath != null)
+                        if (folderPicker.SelectedPath != null)
                         {
                             // The right side compares the raw picker path with the root but cuts
                             // the remainder from this slash-converted copy, so both spellings must
                             // share the same root length.
-                            string sSelectedPath = FolderPickerView.SelectedPath.Replace(@"\",@"/");
+                            string sSelectedPath = folderPicker.SelectedPath.Replace(@"\",@"/");
                             // An empty right root skips the prefix test, because every string
                             // starts with the empty string.
-                            if(fpm.RightFolderRoot.FolderRoot != "" && (FolderPickerView.SelectedPath == fpm.RightFolderRoot.FolderRoot || FolderPickerView.SelectedPath.StartsWith(fpm.RightFolderRoot.FolderRoot.TrimEnd('/') + "/")))
+                            if(fpm.RightFolderRoot.FolderRoot != "" && (folderPicker.SelectedPath == fpm.RightFolderRoot.FolderRoot || folderPicker.SelectedPath.StartsWith(fpm.RightFolderRoot.FolderRoot.TrimEnd('/') + "/")))
                             {
-                                if (FolderPickerView.SelectedPath == @fpm.RightFolderRoot.FolderRoot)
+                                if (folderPicker.SelectedPath == fpm.RightFolderRoot.FolderRoot)
                                     {
                                     fpm.RightFolder.FolderName = "[" + PathHelper.GetFolderName(sSelectedPath) + "]";
                                     fpm.RightFolder.bIsRoot = true;
@@ -253,7 +253,7 @@ namespace RalleVan.ViewModels
                                 // When the picker started under a "//?/" prefix, that prefix is
                                 // kept as the root, so the remainder is cut after its four
                                 // characters.
-                                if(FolderPickerView.InitialPath.StartsWith(@"//?/"))
+                                if(folderPicker.InitialPath.StartsWith(@"//?/"))
                                 {
                                     fpm.RightFolderRoot.FolderRoot = @"//?/";
                                     fpm.RightFolder.FolderRoot = @"//?/";
@@ -265,14 +265,14 @@ namespace RalleVan.ViewModels
                                 }
                                 // The name here comes from the unconverted path, while the
                                 // inside-root branches use the slash-converted one.
-                                fpm.RightFolder.FolderName = PathHelper.GetFolderName(@FolderPickerView.SelectedPath);
+                                fpm.RightFolder.FolderName = PathHelper.GetFolderName(folderPicker.SelectedPath);
                                 fpm.RightFolder.bIsRoot = false;
                             }
 
 
                             // With root "//?/" and converted pick "//?/Music/Rock", the remainder
                             // is "Music/Rock".
-                            fpm.RightFolder.FolderRemainder = sSelectedPath.Substring(@fpm.RightFolderRoot.FolderRoot.Length);
+                            fpm.RightFolder.FolderRemainder = sSelectedPath.Substring(fpm.RightFolderRoot.FolderRoot.Length);
 
                             fpm.RightFolder.UpdateFolder();
                         }

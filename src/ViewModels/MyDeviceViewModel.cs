@@ -121,12 +121,12 @@ namespace RalleVan.ViewModels
         private void OnDeviceSelectedExecute()
         {
             //tell the parent about this
-            DevicePageViewModel ProgressPagePanel = this.ParentViewModel as DevicePageViewModel;
+            DevicePageViewModel devicePage = this.ParentViewModel as DevicePageViewModel;
             // When the parent is missing or is not a DevicePageViewModel, the tap does nothing and
             // logs nothing.
-            if (ProgressPagePanel != null)
+            if (devicePage != null)
             {
-                ProgressPagePanel.Device2Selected.Execute(MyDevice);
+                devicePage.Device2Selected.Execute(MyDevice);
             }
         }
 

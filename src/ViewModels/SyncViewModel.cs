@@ -387,7 +387,7 @@ namespace RalleVan.ViewModels
         /// Information from a XML provided by ELRETRA Ultrasync API.
         /// </summary>
         /// <param name="node">The node.</param>
-        private void ProcessNode( XmlElement node, int i , ref bool bNoFiles)
+        private void ProcessNode( XmlElement node, int nodetype, ref bool bNoFiles)
         {
             
             XmlAttribute sz = node.Attributes["sz"];
@@ -481,7 +481,7 @@ namespace RalleVan.ViewModels
                 TTrace.Error.Send(string.Format("Exception processing node {0}", ex.Message ));
             }
 		//this check was here because some code didn't set remote flag correctly. it's a consistency check for now as i'm not sure why we need it.
-		if (i == 1)
+		if (nodetype == 1)
 		{
 			bRemoteFile = true;
 		}
@@ -490,7 +490,7 @@ namespace RalleVan.ViewModels
 		//left child will be nodetype 3 "MOVE"
 		XmlNode firstChild = node.ChildNodes[0];
         XmlNode secondChild = firstChild;
-        if (i != 2)
+        if (nodetype != 2)
 		{
 			if( ( bRemoteFile ) || ( bMove ) || ( conflicttype != null) )
 			{
@@ -540,7 +540,7 @@ namespace RalleVan.ViewModels
                 if( conflicttype != null )
                 {
                     bConflicts = true;
-                    processConflict(name, folderpath, lSize, lTime, rSize, rTime, secondChild, conflictIndex);
+                    ProcessConflict(name, folderpath, lSize, lTime, rSize, rTime, secondChild, conflictIndex);
                 }
                 else
                 {
@@ -556,9 +556,9 @@ namespace RalleVan.ViewModels
                         file1.IsLocal = false;
                     }
 
-                    FileViewModel leftViewModel = new FileViewModel(file1);
-                    leftViewModel.FileName = name;
-                    leftViewModel.FileSize = filesize;
+                    FileViewModel fileViewModel = new FileViewModel(file1);
+                    fileViewModel.FileName = name;
+                    fileViewModel.FileSize = filesize;
                     string secondfile = null;
 
                     if (secondChild != null)
@@ -578,32 +578,32 @@ namespace RalleVan.ViewModels
 
                         if (bMove)
                         {
-                            leftViewModel.SecondFileName = secondname;
-                            leftViewModel.bShowSecondFilename = true;
-                            leftViewModel.bShowSize = false;
+                            fileViewModel.SecondFileName = secondname;
+                            fileViewModel.bShowSecondFilename = true;
+                            fileViewModel.bShowSize = false;
                         }
                         else
                         {
-                            leftViewModel.bShowSecondFilename = false;
-                            leftViewModel.bShowSize = true;
+                            fileViewModel.bShowSecondFilename = false;
+                            fileViewModel.bShowSize = true;
                         }
                     }
 
                     // Every non-conflict entry adds its size, deletes and renames included, so the
                     // total is the sum of all previewed sizes.
                     TotalFileSize += filesize;
-                    leftViewModel.bDoProgress = false;
+                    fileViewModel.bDoProgress = false;
 
-                    leftViewModel.LongFilePath = folderpath;
-                    leftViewModel.FilePath = PathHelper.FromLongPath(folderpath);
+                    fileViewModel.LongFilePath = folderpath;
+                    fileViewModel.FilePath = PathHelper.FromLongPath(folderpath);
                     if (bRemoteFile == false)
                     {
-                        leftViewModel.IsLocal = true;
-                        leftViewModel.ThumbnailImage = new Uri(leftViewModel.FilePath);
+                        fileViewModel.IsLocal = true;
+                        fileViewModel.ThumbnailImage = new Uri(fileViewModel.FilePath);
                     }
                     else
                     {
-                        leftViewModel.IsLocal = false;
+                        fileViewModel.IsLocal = false;
                         FileTransferList list = ultrasyncConnection.CreateFileTransferList(FileTransferType.Get);
                         if (list != null)
                         {
@@ -620,20 +620,20 @@ namespace RalleVan.ViewModels
                             }
                             else
                             {
-                                leftViewModel.ThumbnailImage = new Uri(thumbnail + ".png");
+                                fileViewModel.ThumbnailImage = new Uri(thumbnail + ".png");
                             }
                         }
                     }
 
-                    if (i == 2)
+                    if (nodetype == 2)
                     {
-                        leftViewModel.bShowOperation = true;
-                        leftViewModel.OperationImage = new Uri("pack://application:,,,/Assets/Remove.png");
+                        fileViewModel.bShowOperation = true;
+                        fileViewModel.OperationImage = new Uri("pack://application:,,,/Assets/Remove.png");
                     }
-                    if (i == 3)
+                    if (nodetype == 3)
                     {
-                        leftViewModel.bShowOperation = true;
-                        leftViewModel.OperationImage = new Uri("pack://application:,,,/Assets/Rename.png");
+                        fileViewModel.bShowOperation = true;
+                        fileViewModel.OperationImage = new Uri("pack://application:,,,/Assets/Rename.png");
                     }
                     bNoFiles = false;
                     // Local entries go to ToFiles and remote ones to FromFiles.
@@ -650,7 +650,7 @@ namespace RalleVan.ViewModels
         /// side uses the same path unless a second path node names the remote file. ConflictIndex
         /// is kept so the choice can later be passed to ResolveConflict.
         /// </summary>
-        private void processConflict(string name, string folderpath, ulong lsize, DateTime lTime, ulong rsize, DateTime rTime, XmlNode secondFileNode, uint conflictIndex)
+        private void ProcessConflict(string name, string folderpath, ulong lsize, DateTime lTime, ulong rsize, DateTime rTime, XmlNode secondFileNode, uint conflictIndex)
         {
 
             ConflictFileModel leftModel = new ConflictFileModel();

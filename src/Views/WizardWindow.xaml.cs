@@ -46,7 +46,7 @@ namespace RalleVan.Views
         /// </summary>
         private SyncViewModel vm3;
 
-        private DElretraConnectionEvents_ProgressReportEventHandler cmProgessReportHandler;
+        private DElretraConnectionEvents_ProgressReportEventHandler cmProgressReportHandler;
 
         /// <summary>
         /// Shared by ProgressCallback (adds on the UI thread), GoNext (clears) and OnCheckForErrors
@@ -71,8 +71,8 @@ namespace RalleVan.Views
             // config file; ProgressCallback leaves transfers of those out of the progress view.
             _ultraSyncPath = PathHelper.ToLongFilePath(Path.GetDirectoryName(App.Singleton.Ultrasynclib.GetConfigFilePath()));
 
-            cmProgessReportHandler = new DElretraConnectionEvents_ProgressReportEventHandler(CMConnectProgress);
-            App.Singleton.Cm.ProgressReport += cmProgessReportHandler;
+            cmProgressReportHandler = new DElretraConnectionEvents_ProgressReportEventHandler(CMConnectProgress);
+            App.Singleton.Cm.ProgressReport += cmProgressReportHandler;
 
             IMessageMediator messageMediator = ServiceLocator.Default.ResolveType<IMessageMediator>();
             messageMediator.Register<bool>(this, OnFoldersExist, "FolderExist");
@@ -749,16 +749,16 @@ namespace RalleVan.Views
                     TTrace.Error.Send(String.Format("Unexpected exception in CMConnectProgress: {0}", e.Message));
                 }
 
-                ultrasyncConnection testcon = App.Singleton.Ultrasynclib.GetConnection(id);
-                if (testcon != null)
+                ultrasyncConnection connection = App.Singleton.Ultrasynclib.GetConnection(id);
+                if (connection != null)
                 {
                     TTrace.Warning.Send(String.Format("lib.GetConnection({0}) returned non-null in CMConnectProgress()", id));
                 }
 
                 // The library connection is created under the same id, and its callbacks point at
                 // this window before Start, so no callback from the new connection is missed.
-                testcon = App.Singleton.Ultrasynclib.CreateConnection(id);
-                testcon.SetCallbacks(this);
+                connection = App.Singleton.Ultrasynclib.CreateConnection(id);
+                connection.SetCallbacks(this);
                 IServiceLocator serviceLocator = ServiceLocator.Default;
                 IPleaseWaitService waiter = serviceLocator.ResolveType<IPleaseWaitService>();
                 waiter.Hide();
@@ -772,15 +772,15 @@ namespace RalleVan.Views
                 }));
                 // After Start the connection is looked up again only to trace a warning if the
                 // library no longer holds it.
-                testcon.Start();
-                testcon = null;
-                testcon = App.Singleton.Ultrasynclib.GetConnection(id);
-                if (testcon == null)
+                connection.Start();
+                connection = null;
+                connection = App.Singleton.Ultrasynclib.GetConnection(id);
+                if (connection == null)
                 {
                     TTrace.Warning.Send(String.Format("lib.GetConnection({0}) returned null in CMConnectProgress()", id));
                     return;
                 }
-                testcon = null;
+                connection = null;
                 return;
             }
             else if (progress == ConnectProgress.ConnectFailed)
@@ -968,7 +968,7 @@ namespace RalleVan.Views
             return uv;
         }
 
-        private void AuthenticaticateDialogDoWork()
+        private void AuthenticateDialogDoWork()
         {
 
             Dispatcher.Invoke((Action)(() =>
@@ -1027,7 +1027,7 @@ namespace RalleVan.Views
                     // The dialog runs on a separate STA thread that marshals onto the window's
                     // dispatcher, and Join blocks this callback until the user answers, so the
                     // credentials fields are filled before they are read below.
-                    _authenticateDialogThread = new Thread(new ThreadStart(AuthenticaticateDialogDoWork));
+                    _authenticateDialogThread = new Thread(new ThreadStart(AuthenticateDialogDoWork));
                     _authenticateDialogThread.SetApartmentState(ApartmentState.STA);
                     _authenticateDialogThread.Start();
                     _authenticateDialogThread.Join();
@@ -1066,9 +1066,9 @@ namespace RalleVan.Views
                 TTrace.Debug.Send(String.Format("Remote requests: {0}", action));
             }
 
-            ultrasyncConnection usclib = App.Singleton.Ultrasynclib.GetConnection(id);
+            ultrasyncConnection connection = App.Singleton.Ultrasynclib.GetConnection(id);
 
-            if (usclib == null)
+            if (connection == null)
             {
                 // We lost the outgoing connection somehow
                 return;
@@ -1098,7 +1098,7 @@ namespace RalleVan.Views
                             try
                             {
                                 IncomingConnection inc = new IncomingConnection();
-                                inc.Connection = usclib;
+                                inc.Connection = connection;
                                 incomingConnections[id] = inc;
                             }
                             catch (Exception e)
@@ -1109,7 +1109,7 @@ namespace RalleVan.Views
                         }
                     }
                 }
-                usclib = null;
+                connection = null;
                 return;
             }
             // This branch is reached only for outgoing connections. vm2 must already hold the
@@ -1136,7 +1136,7 @@ namespace RalleVan.Views
                 // List returns the path of an XML file, or null. The code expects
                 // /Response/LS/Directory elements, each with a csidl attribute and its path in a
                 // CDATA first child.
-                String filename = usclib.List("*", ListFlags.DirectoriesOnly, 4, -1, -1);
+                String filename = connection.List("*", ListFlags.DirectoriesOnly, 4, -1, -1);
                 if (filename != null)
                 {
                     TTrace.Debug.Send(String.Format("List file: {0}", filename));
@@ -1265,16 +1265,16 @@ namespace RalleVan.Views
                     }
                     // The "Other" root with an empty FolderRoot is always appended last, after any
                     // listed roots, as long as a listing file came back.
-                    FolderModel root3 = new FolderModel();
-                    root3.FolderName = "[" + LanguageDictionary.Current.Translate<string>("14", "Text") + "]";
-                    root3.FolderRoot = "";
-                    root3.FolderType = FolderModel.FolderTypes.Other;
-                    root3.bIsRoot = true;
-                    root3.IsLocal = false;
-                    root3.ConnectionID = id;
-                    vm2.Device2.TopFolders.Add(root3);
+                    FolderModel otherRoot = new FolderModel();
+                    otherRoot.FolderName = "[" + LanguageDictionary.Current.Translate<string>("14", "Text") + "]";
+                    otherRoot.FolderRoot = "";
+                    otherRoot.FolderType = FolderModel.FolderTypes.Other;
+                    otherRoot.bIsRoot = true;
+                    otherRoot.IsLocal = false;
+                    otherRoot.ConnectionID = id;
+                    vm2.Device2.TopFolders.Add(otherRoot);
                     vm2.Device2.ConnectionID = id;
-                    vm2.Device2.OtherFolder = root3;
+                    vm2.Device2.OtherFolder = otherRoot;
                 }
             }
             catch (Exception e)
