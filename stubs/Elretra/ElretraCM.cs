@@ -363,9 +363,9 @@ namespace ElretraUltrasyncLib
             Connected = false;
             IncomingStarted.Set();
             Cm.Forget(Id);
-            foreach (int x in new[] { Id, -Id })
+            foreach (int halfId in new[] { Id, -Id })
             {
-                ultrasyncConnection half = Half(x);
+                ultrasyncConnection half = Half(halfId);
                 if (half != null)
                 {
                     Deliver(() =>
@@ -373,11 +373,11 @@ namespace ElretraUltrasyncLib
                         UltrasyncConnectionCallbacks cb = half.Callbacks;
                         if (cb != null)
                         {
-                            cb.UltrasyncConnectProgress(x, ConnectProgress.Disconnected);
+                            cb.UltrasyncConnectProgress(halfId, ConnectProgress.Disconnected);
                         }
                     });
                 }
-                Deliver(() => Cm.Raise(x, ConnectProgress.Disconnected));
+                Deliver(() => Cm.Raise(halfId, ConnectProgress.Disconnected));
             }
         }
     }

@@ -40,7 +40,7 @@ namespace ElretraUltrasyncLib
         public Op Op;
         public PairJob Pair;
         public string Rel;
-        public string Rel2;
+        public string NewRel;
         public bool Dir;
         public bool New;
         public int Conflict = -1;
@@ -59,12 +59,12 @@ namespace ElretraUltrasyncLib
         public int Direction;
         public PairState State;
 
-        public bool Put
+        public bool CanPut
         {
             get { return Direction == 0 || Direction == 1; }
         }
 
-        public bool Get
+        public bool CanGet
         {
             get { return Direction == 0 || Direction == 2; }
         }
@@ -299,10 +299,10 @@ namespace ElretraUltrasyncLib
         private static void Compare(Plan plan, PairJob p)
         {
             Options o = plan.Options;
-            HashSet<string> unL = new HashSet<string>(Paths.Names), unR = new HashSet<string>(Paths.Names);
+            HashSet<string> unreadableLeft = new HashSet<string>(Paths.Names), unreadableRight = new HashSet<string>(Paths.Names);
             bool lOk, rOk;
-            Dictionary<string, Item> L = Scan(p.LeftDir, unL, out lOk);
-            Dictionary<string, Item> R = Scan(p.RightDir, unR, out rOk);
+            Dictionary<string, Item> L = Scan(p.LeftDir, unreadableLeft, out lOk);
+            Dictionary<string, Item> R = Scan(p.RightDir, unreadableRight, out rOk);
             if (!lOk && !rOk)
             {
                 Trace.WriteLine("Elretra: neither folder of the pair can be read: " + p.LeftDir + " / " + p.RightDir);
@@ -314,11 +314,11 @@ namespace ElretraUltrasyncLib
             List<Act> acts = new List<Act>();
 
             // A whole pair folder missing on one side is created there.
-            if (lOk && !Directory.Exists(p.RightDir) && p.Put && !IsRoot(p.RightDir))
+            if (lOk && !Directory.Exists(p.RightDir) && p.CanPut && !IsRoot(p.RightDir))
             {
                 acts.Add(new Act { Op = Op.MakeRemote, Pair = p, Rel = "", Dir = true });
             }
-            else if (rOk && !Directory.Exists(p.LeftDir) && p.Get && !IsRoot(p.LeftDir))
+            else if (rOk && !Directory.Exists(p.LeftDir) && p.CanGet && !IsRoot(p.LeftDir))
             {
                 acts.Add(new Act { Op = Op.MakeLocal, Pair = p, Rel = "", Dir = true });
             }
@@ -333,12 +333,12 @@ namespace ElretraUltrasyncLib
                 Item l, r;
                 L.TryGetValue(rel, out l);
                 R.TryGetValue(rel, out r);
-                if (Under(rel, unL) || Under(rel, unR) || (l != null && l.Dir && (r == null || r.Dir)) || (r != null && r.Dir && l == null))
+                if (Under(rel, unreadableLeft) || Under(rel, unreadableRight) || (l != null && l.Dir && (r == null || r.Dir)) || (r != null && r.Dir && l == null))
                 {
                     continue;
                 }
                 Rec s;
-                bool hasS = st.Seen.TryGetValue(rel, out s) && !s.Dir;
+                bool seenBefore = st.Seen.TryGetValue(rel, out s) && !s.Dir;
                 if (l != null && r != null)
                 {
                     if (l.Dir != r.Dir)
@@ -350,49 +350,49 @@ namespace ElretraUltrasyncLib
                     {
                         continue;
                     }
-                    bool lc = !hasS || l.Size != s.LSize || l.Time != s.LTime;
-                    bool rc = !hasS || r.Size != s.RSize || r.Time != s.RTime;
-                    if (hasS && lc && !rc)
+                    bool leftChanged = !seenBefore || l.Size != s.LSize || l.Time != s.LTime;
+                    bool rightChanged = !seenBefore || r.Size != s.RSize || r.Time != s.RTime;
+                    if (seenBefore && leftChanged && !rightChanged)
                     {
-                        if (p.Put)
+                        if (p.CanPut)
                         {
                             acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, R = r });
                         }
                     }
-                    else if (hasS && !lc && rc)
+                    else if (seenBefore && !leftChanged && rightChanged)
                     {
-                        if (p.Get)
+                        if (p.CanGet)
                         {
                             acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, L = l, R = r });
                         }
                     }
                     else
                     {
-                        AddConflict(plan, acts, p, rel, l, r, hasS ? 1 : 2);
+                        AddConflict(plan, acts, p, rel, l, r, seenBefore ? 1 : 2);
                     }
                 }
                 else if (l != null)
                 {
-                    bool unchanged = hasS && l.Size == s.LSize && l.Time == s.LTime;
-                    if (unchanged && p.Get && canDelete)
+                    bool unchanged = seenBefore && l.Size == s.LSize && l.Time == s.LTime;
+                    if (unchanged && p.CanGet && canDelete)
                     {
                         acts.Add(new Act { Op = Op.DeleteLocal, Pair = p, Rel = rel, L = l });
                     }
-                    else if (p.Put && o.CreateMissing)
+                    else if (p.CanPut && o.CreateMissing)
                     {
-                        acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, New = !hasS });
+                        acts.Add(new Act { Op = Op.Put, Pair = p, Rel = rel, L = l, New = !seenBefore });
                     }
                 }
                 else
                 {
-                    bool unchanged = hasS && r.Size == s.RSize && r.Time == s.RTime;
-                    if (unchanged && p.Put && canDelete)
+                    bool unchanged = seenBefore && r.Size == s.RSize && r.Time == s.RTime;
+                    if (unchanged && p.CanPut && canDelete)
                     {
                         acts.Add(new Act { Op = Op.DeleteRemote, Pair = p, Rel = rel, R = r });
                     }
-                    else if (p.Get && o.CreateMissing)
+                    else if (p.CanGet && o.CreateMissing)
                     {
-                        acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, R = r, New = !hasS });
+                        acts.Add(new Act { Op = Op.Get, Pair = p, Rel = rel, R = r, New = !seenBefore });
                     }
                 }
             }
@@ -420,32 +420,32 @@ namespace ElretraUltrasyncLib
                 Item l, r;
                 L.TryGetValue(rel, out l);
                 R.TryGetValue(rel, out r);
-                if (Under(rel, unL) || Under(rel, unR))
+                if (Under(rel, unreadableLeft) || Under(rel, unreadableRight))
                 {
                     continue;
                 }
                 Rec s;
-                bool hasS = st.Seen.TryGetValue(rel, out s) && s.Dir;
+                bool seenBefore = st.Seen.TryGetValue(rel, out s) && s.Dir;
                 if (l != null && l.Dir && r == null)
                 {
-                    if (hasS && p.Get && canDelete && AllLeaving(L, rel, leavingL))
+                    if (seenBefore && p.CanGet && canDelete && AllLeaving(L, rel, leavingL))
                     {
                         acts.Add(new Act { Op = Op.DeleteLocal, Pair = p, Rel = rel, Dir = true });
                         leavingL.Add(rel);
                     }
-                    else if (p.Put && o.CreateMissing)
+                    else if (p.CanPut && o.CreateMissing)
                     {
                         acts.Add(new Act { Op = Op.MakeRemote, Pair = p, Rel = rel, Dir = true });
                     }
                 }
                 else if (r != null && r.Dir && l == null)
                 {
-                    if (hasS && p.Put && canDelete && AllLeaving(R, rel, leavingR))
+                    if (seenBefore && p.CanPut && canDelete && AllLeaving(R, rel, leavingR))
                     {
                         acts.Add(new Act { Op = Op.DeleteRemote, Pair = p, Rel = rel, Dir = true });
                         leavingR.Add(rel);
                     }
-                    else if (p.Get && o.CreateMissing)
+                    else if (p.CanGet && o.CreateMissing)
                     {
                         acts.Add(new Act { Op = Op.MakeLocal, Pair = p, Rel = rel, Dir = true });
                     }
@@ -518,14 +518,14 @@ namespace ElretraUltrasyncLib
                 if (d.Op == Op.DeleteLocal && newOnRemote.TryGetValue((s.RSize, s.RTime), out match) && match.Count == 1)
                 {
                     d.Op = Op.MoveLocal;
-                    d.Rel2 = match[0].Rel;
+                    d.NewRel = match[0].Rel;
                     acts.Remove(match[0]);
                     match.Clear();
                 }
                 else if (d.Op == Op.DeleteRemote && newOnLocal.TryGetValue((s.LSize, s.LTime), out match) && match.Count == 1)
                 {
                     d.Op = Op.MoveRemote;
-                    d.Rel2 = match[0].Rel;
+                    d.NewRel = match[0].Rel;
                     acts.Remove(match[0]);
                     match.Clear();
                 }
@@ -588,7 +588,7 @@ namespace ElretraUltrasyncLib
                 case Op.Put:
                     w.WriteStartElement("PUT");
                     w.WriteAttributeString("sz", a.Dir ? "0" : Hex(a.L.Size));
-                    Folder(w, a);
+                    WriteIsFolder(w, a);
                     w.WriteCData(p.LLong(a.Rel));
                     break;
                 case Op.Conflict:
@@ -600,16 +600,16 @@ namespace ElretraUltrasyncLib
                     w.WriteAttributeString("rsz", Hex(a.R.Size));
                     w.WriteAttributeString("rwt", FileTime(a.R.Time));
                     w.WriteCData(p.RLong(a.Rel));
-                    Second(w, "Local", p.LLong(a.Rel));
+                    WritePathElement(w, "Local", p.LLong(a.Rel));
                     break;
                 case Op.MakeLocal:
                 case Op.Get:
                     w.WriteStartElement("GET");
                     w.WriteAttributeString("sz", a.Dir ? "0" : Hex(a.R.Size));
                     w.WriteAttributeString("Remote", "1");
-                    Folder(w, a);
+                    WriteIsFolder(w, a);
                     w.WriteCData(p.RLong(a.Rel));
-                    Second(w, "To", p.LLong(a.Rel));
+                    WritePathElement(w, "To", p.LLong(a.Rel));
                     break;
                 case Op.DeleteLocal:
                 case Op.DeleteRemote:
@@ -619,7 +619,7 @@ namespace ElretraUltrasyncLib
                         w.WriteAttributeString("Remote", "1");
                     }
                     w.WriteAttributeString("sz", "0");
-                    Folder(w, a);
+                    WriteIsFolder(w, a);
                     w.WriteCData(a.Op == Op.DeleteRemote ? p.RLong(a.Rel) : p.LLong(a.Rel));
                     break;
                 default:
@@ -631,13 +631,13 @@ namespace ElretraUltrasyncLib
                     w.WriteAttributeString("move", "1");
                     w.WriteAttributeString("sz", "0");
                     w.WriteCData(a.Op == Op.MoveRemote ? p.RLong(a.Rel) : p.LLong(a.Rel));
-                    Second(w, "To", a.Op == Op.MoveRemote ? p.RLong(a.Rel2) : p.LLong(a.Rel2));
+                    WritePathElement(w, "To", a.Op == Op.MoveRemote ? p.RLong(a.NewRel) : p.LLong(a.NewRel));
                     break;
             }
             w.WriteEndElement();
         }
 
-        private static void Folder(XmlWriter w, Act a)
+        private static void WriteIsFolder(XmlWriter w, Act a)
         {
             if (a.Dir)
             {
@@ -645,7 +645,7 @@ namespace ElretraUltrasyncLib
             }
         }
 
-        private static void Second(XmlWriter w, string element, string path)
+        private static void WritePathElement(XmlWriter w, string element, string path)
         {
             w.WriteStartElement(element);
             w.WriteCData(path);
@@ -660,10 +660,10 @@ namespace ElretraUltrasyncLib
         {
             foreach (PairJob p in plan.Pairs)
             {
-                HashSet<string> unL = new HashSet<string>(Paths.Names), unR = new HashSet<string>(Paths.Names);
+                HashSet<string> unreadableLeft = new HashSet<string>(Paths.Names), unreadableRight = new HashSet<string>(Paths.Names);
                 bool lOk, rOk;
-                Dictionary<string, Item> L = Scan(p.LeftDir, unL, out lOk);
-                Dictionary<string, Item> R = Scan(p.RightDir, unR, out rOk);
+                Dictionary<string, Item> L = Scan(p.LeftDir, unreadableLeft, out lOk);
+                Dictionary<string, Item> R = Scan(p.RightDir, unreadableRight, out rOk);
                 PairState st = p.State;
                 Dictionary<string, Rec> seen = new Dictionary<string, Rec>(Paths.Names);
                 HashSet<string> all = new HashSet<string>(L.Keys, Paths.Names);
@@ -674,7 +674,7 @@ namespace ElretraUltrasyncLib
                     Item l, r;
                     L.TryGetValue(rel, out l);
                     R.TryGetValue(rel, out r);
-                    bool hidden = !lOk || !rOk || Under(rel, unL) || Under(rel, unR);
+                    bool hidden = !lOk || !rOk || Under(rel, unreadableLeft) || Under(rel, unreadableRight);
                     Rec old;
                     if (!hidden && l != null && r != null && l.Dir == r.Dir && (l.Dir || Same(l, r)))
                     {
@@ -778,10 +778,10 @@ namespace ElretraUltrasyncLib
                     Make(p.LNative(a.Rel), UltrasyncProgress.FileReceiveStatus, p.LLong(a.Rel), true);
                     break;
                 case Op.MoveLocal:
-                    Move(p.LNative(a.Rel), p.LNative(a.Rel2), p.LLong(a.Rel), false);
+                    Move(p.LNative(a.Rel), p.LNative(a.NewRel), p.LLong(a.Rel), false);
                     break;
                 case Op.MoveRemote:
-                    Move(p.RNative(a.Rel), p.RNative(a.Rel2), p.RLong(a.Rel), true);
+                    Move(p.RNative(a.Rel), p.RNative(a.NewRel), p.RLong(a.Rel), true);
                     break;
                 case Op.Put:
                     Copy(p, a.Rel, true);

@@ -130,7 +130,7 @@ namespace ElretraUltrasyncLib
         }
 
         /// <summary>Asks a half for credentials, on this worker thread (the program blocks in it until the user answers).</summary>
-        private static bool Prompt(ultrasyncConnection half, int hid, out string domain, out string user, out string password)
+        private static bool Prompt(ultrasyncConnection half, int halfId, out string domain, out string user, out string password)
         {
             domain = "";
             user = "";
@@ -138,12 +138,12 @@ namespace ElretraUltrasyncLib
             UltrasyncConnectionCallbacks cb = half == null ? null : half.Callbacks;
             if (cb == null)
             {
-                return hid < 0;
+                return halfId < 0;
             }
             try
             {
                 AuthenticationType type = AuthenticationType.BasicAuthentication;
-                bool ok = cb.authenticationPromptCallback(hid, out domain, out user, out password, ref type);
+                bool ok = cb.authenticationPromptCallback(halfId, out domain, out user, out password, ref type);
                 domain = domain ?? "";
                 user = user ?? "";
                 password = password ?? "";
@@ -157,13 +157,13 @@ namespace ElretraUltrasyncLib
         }
 
         /// <summary>Asks a half whether the other side's credentials are accepted; UseUserList checks the saved list.</summary>
-        private static bool Allowed(ultrasyncConnection half, int hid, string domain, string user, string password)
+        private static bool Allowed(ultrasyncConnection half, int halfId, string domain, string user, string password)
         {
             UserValidationReturn answer = UserValidationReturn.UseUserList;
             UltrasyncConnectionCallbacks cb = half == null ? null : half.Callbacks;
             if (cb != null)
             {
-                half.link.Deliver(() => answer = cb.IsThisUserAllowed(hid, domain, user, password, true));
+                half.link.Deliver(() => answer = cb.IsThisUserAllowed(halfId, domain, user, password, true));
             }
             if (answer == UserValidationReturn.AcceptUser)
             {
