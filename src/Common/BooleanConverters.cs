@@ -32,8 +32,8 @@ namespace RalleVan.Common
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo language)
 		{
-			// Anything that is not a boxed true, null included, becomes true. A converter meant to
-			// negate would instead turn a missing value into true.
+			// Anything that is not a boxed true, null included, becomes true, so a missing value
+			// reads as true.
 			return (value is bool && ((bool)value) == true) ? false : true;
 		}
 

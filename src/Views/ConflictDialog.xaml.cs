@@ -47,9 +47,6 @@ namespace RalleVan.Views
         }
                 
         /// <summary>
-        /// Runs on every activation, so the dialog is repositioned each time it regains focus.
-        /// </summary>
-        /// <summary>
         /// A closed dialog no longer answers the completion message of a later one.
         /// </summary>
         protected override void OnClosed(EventArgs e)
@@ -58,6 +55,9 @@ namespace RalleVan.Views
             base.OnClosed(e);
         }
 
+        /// <summary>
+        /// Runs on every activation, so the dialog is repositioned each time it regains focus.
+        /// </summary>
         protected override void OnActivated(EventArgs e)
         {
             if (this.Owner != null)

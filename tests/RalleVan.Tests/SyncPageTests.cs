@@ -45,7 +45,7 @@ namespace RalleVan.Tests
             Assert.Equal(new ulong[] { 400, 600 }, deltas);
             Assert.Equal(100, file.CurrentProgress);
             Assert.Equal(1000UL, file.BytesTransferred);
-            Assert.NotNull(vm);
+            System.GC.KeepAlive(vm);
         }
 
         [Fact]
