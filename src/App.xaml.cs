@@ -310,7 +310,7 @@ namespace RalleVan
                         string spokePort = doc.Element("Config").Element("Net").Attribute("SpokePort").Value;
                         _cmPort = System.Convert.ToUInt16(spokePort);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         // If we fail, 8216 is the Elretra order, for compatibility.
                         _cmPort = 8216;
